@@ -3,25 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Libs.Abstractions;
-using Braroro.Elvovia.TC.Libs.Abstractions.Configuration;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
-using Braroro.Elvovia.TC.Libs.Abstractions.Serialization;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Newtonsoft.Json;
-using Braroro.Elvovia.TC.Libs.DependencyInjection;
 using Braroro.Elvovia.TC.Libs.TcpClient;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Agents;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel.Custom;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Query;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Sender;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.StatusMapConversion;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.TcpConnection;
 
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 {
@@ -115,7 +108,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                              ",", actionListResponse.ActionListNumber) + "]"
                             : ""));
 
-            if (actionListResponse.Status == OperationStatus.Ok)
+            if (actionListResponse.Status == ActionListResponseStatus.Success)
             {
                 // Only the first action list number is stored as the site's requested action list.
                 // Responses without a site id leave the site memory unchanged.
@@ -140,8 +133,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         private void ProcessSiteGraphics(ResponseEventArgs e)
         {
             // Parsing and forwarding run on the thread pool so the receive path is not held up.
-            // The same response object is handed to the signal, controller and crossing-status
-            // agents in turn.
+            // The same response object is handed to the signal group, detector and phase agents
+            // in turn.
             Task.Run(() =>
                         {
                             var siteGraphicsResponse = new SiteGraphicsResponse();
@@ -151,9 +144,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                         siteGraphicsResponse.SiteId + "\"");
                             Logger.Debug(BitConverter.ToString(e.Data));
 
-                            GetAgent(AssetType.Signal).Send(siteGraphicsResponse);
-                            GetAgent(AssetType.Controller).Send(siteGraphicsResponse);
-                            GetAgent(AssetType.CrossingStatus).Send(siteGraphicsResponse);
+                            GetAgent(AssetType.SignalGroup).Send(siteGraphicsResponse);
+                            GetAgent(AssetType.TrafficDetector).Send(siteGraphicsResponse);
+                            GetAgent(AssetType.Phase).Send(siteGraphicsResponse);
 
                             LogScatsSites(siteGraphicsResponse);
                         });
@@ -171,7 +164,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             // A response with no details, or with an Unspecified controller type, does not
             // overwrite a controller type already stored for the site.
             if (extContrDetResponse.ControllerDetails != null && 
-                extContrDetResponse.ControllerDetails.ControllerType != ScatsMessageTypes.ControllerType.Unspecified)
+                extContrDetResponse.ControllerDetails.ControllerType != default(ControllerType))
             {   // trim the unnecessary/redundant info, only extract the controller type
                 GetSiteStatusMemory(extContrDetResponse.SiteId).ControllerType =
                     extContrDetResponse.ControllerDetails.ControllerType;
@@ -202,7 +195,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         queryFields[i] = databaseQueryResponse.Result[i];
                     }
                 }
-                else if (databaseQueryResponse.ResponseType == QueryResponseType.Values)
+                else if (databaseQueryResponse.ResponseType == QueryResponseType.Record)
                 {
                     // The row list is created lazily on the first Values message and set back to
                     // null after the last record. Each query result therefore starts from an empty
@@ -328,6 +321,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     if (diagnosticStatusCollection.Any())
                     {
                         siteStatusCommunicator.Send(diagnosticStatusCollection, alarmCollection);
+                        if (alarmCollection.Any())
+                        {
+                            siteStatusCommunicator.Send(alarmCollection);
+                        }
                     }
                 });
 
@@ -449,7 +446,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
             // AlreadyConnected is accepted in the same way as Ok, so an existing session is reused
             // rather than treated as a failure.
-            if (responseStatus == ValidationStatus.Ok
+            if (responseStatus == ValidationStatus.Success
                 || responseStatus == ValidationStatus.AlreadyConnected)
             {
                 Logger.Info($"Scats validation response: {responseStatus}");

@@ -111,6 +111,34 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
         }
 
+        /// <summary>
+        /// Appends one line per asset with the action the agents took, so every alignment can be
+        /// followed in the assets log.
+        /// </summary>
+        public static void LogAssets(string action, List<Asset> assets)
+        {
+            try
+            {
+                lock (lockLogAssets)
+                {
+                    using (StreamWriter outputFile = new StreamWriter(logPath + "Assets.log", true))
+                    {
+                        foreach (var asset in assets)
+                        {
+                            outputFile.WriteLine(
+                                "{0}, {1}, {2}, {3}, {4}, {5}",
+                                Clock.Now, action, asset.Type, asset.ExternalId, asset.Id, asset.Description
+                            );
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Error logging assets to file: " + ex.Message);
+            }
+        }
+
         private IAssetAgent GetAgent(AssetType assetType)
         {
             return dependencyResolver.Resolve<IAssetAgent>(assetType.ToString());
@@ -166,7 +194,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 // Nothing is sent when no site could be mapped to an asset.
                 if (diagnosticStatusCollection.Any())
                 {
-                    siteStatusCommunicator.Send(diagnosticStatusCollection);
+                    siteStatusCommunicator.Send(diagnosticStatusCollection, null);
                 }
             }
         }
@@ -608,7 +636,7 @@ else
 
         private bool WaitForQueryResults(int maxwait, CancellationTokenSource token)
         {
-            while (queryType != QueryType.None)
+            while (queryType != QueryType.NoQuery)
             {
                 // maxwait counts seconds. The method returns false on timeout or cancellation, and
                 // true once queryType is back to None.

@@ -5,10 +5,7 @@ using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
 using Braroro.Elvovia.TC.Libs.Abstractions.TcpClient;
 using Braroro.Elvovia.TC.Libs.DataModels;
-using Braroro.Elvovia.TC.Libs.DataModels.BrokerMessages.Intersections;
 using Braroro.Elvovia.TC.Libs.Messaging;
-using Braroro.Elvovia.TC.Libs.Messaging.Interfaces;
-using Braroro.Elvovia.TC.Libs.PubSub;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel;
@@ -55,6 +52,88 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             queryType = QueryType.ActionList;
             Logger.Info("Query for action lists");
             SendScatsRequest(new DatabaseQueryRequest("SELECT Region, ActionKey, Commands FROM ActionList order by Region, ActionKey"));
+        }
+
+        /// <summary>
+        /// Rows of the regions query: region number, region name.
+        /// </summary>
+        private void ReadRegions(string[] fields, List<string[]> rows)
+        {
+            var regions = new Dictionary<int, string>();
+            foreach (var row in rows)
+            {
+                if (int.TryParse(row[0], out int regNo))
+                {
+                    regions[regNo] = row[1].Trim();
+                }
+            }
+            dictRegions = regions;
+            Logger.Info("Regions: " + string.Join(", ", regions.Select(x => x.Key + "=" + x.Value)));
+        }
+
+        /// <summary>
+        /// Rows of the site list query: site, subsystem, description, type. Sites the status map
+        /// does not know are sent to the asset manager, and their graphics are requested once it
+        /// answers; known sites get the graphics request at once.
+        /// </summary>
+        private void SendSitesToAssetManager(string[] fields, List<string[]> rows)
+        {
+            var newSites = new List<Asset>();
+            foreach (var row in rows)
+            {
+                if (!ushort.TryParse(row[0], out ushort siteId))
+                {
+                    Logger.Warn("Site list: invalid site " + row[0]);
+                    continue;
+                }
+
+                lock (availableSitesLock)
+                {
+                    availableSites[siteId] = siteId;
+                }
+
+                string externalId = ScatsUtils.GetSiteExternalId(siteId);
+                if (statusMap.Asset.Get(new AssetExternalKey(externalId, config.SystemUid, AssetType.TrafficLightController)) != null)
+                {
+                    SendSiteGraghicsRequest(siteId);
+                    continue;
+                }
+
+                newSites.Add(new Asset
+                {
+                    Id = siteId,
+                    ExternalId = externalId,
+                    Uid = "",
+                    Code = siteId.ToString(),
+                    Description = row[2] ?? "",
+                    SystemUid = config.SystemUid,
+                    Category = AssetCategoryType.Topology,
+                    Type = AssetType.TrafficLightController,
+                    LastUpdate = Clock.Now,
+                    DeviceType = row[3],
+                    Parameters = new List<AssetParameter> { new AssetParameter("SCATS_SUB_SYSTEM", row[1]) }
+                });
+                lock (sitesSentToAssetManagerLock)
+                {
+                    if (sitesSentToAssetManager == null)
+                    {
+                        sitesSentToAssetManager = new Dictionary<string, int>();
+                    }
+                    sitesSentToAssetManager[externalId] = siteId;
+                }
+            }
+
+            if (newSites.Any())
+            {
+                Logger.Info($"Add {newSites.Count} sites to the asset manager");
+                messageBroker.Send(config.MessageBrokerTopicSendToAssetManager, new Request
+                {
+                    Uid = UidGenerator.New,
+                    Type = RequestType.add,
+                    Content = new AssetCollection(newSites)
+                });
+                LogAssets("ADD", newSites);
+            }
         }
 
         /// <summary>
@@ -137,7 +216,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
                         // Only the sites from this batch are sent, as an incremental add list; the
                         // persistent request gets the merged copy for later resends.
-                        siteStatusRequest = new SiteStatusRequest() { RequestSubType = SiteStatusRequestSubType.AddSiteList };
+                        siteStatusRequest = new SiteStatusRequest() { RequestType = SiteStatusRequestType.StartSendingSiteStatus, RequestSubType = SiteStatusRequestSubType.AddSiteList };
 
                         foreach (var asset in byAsset)
                         {

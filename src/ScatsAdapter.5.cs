@@ -1,6 +1,4 @@
 using Braroro.Elvovia.Libs.Serialization;
-using Braroro.Elvovia.Libs.Serialization.Json;
-using Braroro.Elvovia.TC.Libs.Abstractions.ApplicationConstants;
 using Braroro.Elvovia.TC.Libs.Abstractions.Extensions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
@@ -41,7 +39,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     try
                     {
                         string detectorExternalId = ScatsUtils.GetDetectorExternalId(site.SiteId, detector.DetectorId);
-                        Asset aDetector = statusMap.Asset.Get(new AssetExternalKey(detectorExternalId, config.SystemUid, AssetType.Detector));
+                        Asset aDetector = statusMap.Asset.Get(new AssetExternalKey(detectorExternalId, config.SystemUid, AssetType.TrafficDetector));
                         if (aDetector == null || aDetector.Uid == null)
                         {
                             Logger.Debug("Detector counts cannot be sent: asset not found for ExternalId="+detectorExternalId);
@@ -50,7 +48,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
                         // Only 5-minute lane-total responses produce a measurement; other detector
                         // response types are skipped without a log entry.
-                        if (detector.ResponseType == DetectorResponse.QueryLaneTotals5Min)
+                        if (detector.ResponseType == DetectorResponceType.CountReceived)
                         {
                             Measurement vehicles = new Measurement
                             {
@@ -65,8 +63,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                             // response time in UTC, rounded to that period.
                             Sample vehiclesSample = new Sample
                             {
-                                Period = response.CountType == DetectorCountType.FifteenMinutes ? 15 * 60 : 5 * 60,
-                                SampleTime = response.DateTime.ToUniversalTime().RoundToPeriod(response.CountType == DetectorCountType.FifteenMinutes ? 15 * 60 : 5 * 60),
+                                Period = response.CountType == DetectorCountType.MinuteCounts15 ? 15 * 60 : 5 * 60,
+                                SampleTime = response.DateTime.ToUniversalTime().RoundToPeriod(response.CountType == DetectorCountType.MinuteCounts15 ? 15 * 60 : 5 * 60),
                                 Accuracy = 100,
                                 Value = (int)detector.Count,
                                 Type = new SampleTypeInfo()
@@ -121,7 +119,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 if (CheckIfSignalGroupDataIsValid(sgd.SiteId, sgdTimestamp))
                 {
                     string siteExternalId = ScatsUtils.GetSiteExternalId(sgd.SiteId);
-                    Asset aController = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TrafficSignalController));
+                    Asset aController = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TrafficLightController));
                     if (aController == null || aController.Uid == null)
                     {
                         Logger.Debug("Signal groups status cannot be sent: asset not found for controller, ExternalId=" + siteExternalId);
@@ -151,7 +149,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 if (firstPed == -1)
                                 {
                                     signalGroupExternalId = ScatsUtils.GetSignalGroupExternalId(SignalGroupType.Vehicle, sgd.SiteId, iSg + 1);
-                                    aSignalGroup = statusMap.Asset.Get(new AssetExternalKey(signalGroupExternalId, config.SystemUid, AssetType.TrafficSignalControllerGroup));
+                                    aSignalGroup = statusMap.Asset.Get(new AssetExternalKey(signalGroupExternalId, config.SystemUid, AssetType.SignalGroup));
                                     if (aSignalGroup == null)
                                     {
                                         // assume that no more vehicle signal groups exist in this site
@@ -164,7 +162,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 if (firstPed != -1)
                                 {
                                     signalGroupExternalId = ScatsUtils.GetSignalGroupExternalId(SignalGroupType.Pedestrian, sgd.SiteId, iSg + 1 - firstPed);
-                                    aSignalGroup = statusMap.Asset.Get(new AssetExternalKey(signalGroupExternalId, config.SystemUid, AssetType.TrafficSignalControllerGroup));
+                                    aSignalGroup = statusMap.Asset.Get(new AssetExternalKey(signalGroupExternalId, config.SystemUid, AssetType.SignalGroup));
                                 }
                                 // no further signal group found: all groups of this site are processed
                                 if (aSignalGroup?.Uid == null)
@@ -269,7 +267,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 };
 
                                 // a phase
-                                if (sgd.PhaseData.CurrentPhase != CurrentPhase.Unknown)
+                                if (sgd.PhaseData.CurrentPhase != default(Phase))
                                 {
                                     tscControllerState.Samples.Add(new Sample
                                     {
@@ -376,6 +374,119 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
             return result;
         }
+        /// <summary>
+        /// One diagnostic status per site whose controller is known, with the keys that
+        /// DiagnosticStatusParser reads; sections missing from the packet give no parameter.
+        /// </summary>
+        private DiagnosticStatusCollection GetDiagnosticStatusCollection(SiteStatusDataResponse response, DateTime receiveDate)
+        {
+            var result = new DiagnosticStatusCollection
+            {
+                Items = new List<DiagnosticStatus>()
+            };
+
+            foreach (var ssd in response.SiteStatusDataList)
+            {
+                string siteExternalId = ScatsUtils.GetSiteExternalId(ssd.SiteId);
+                Asset aController = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TrafficLightController));
+                if (aController == null || aController.Uid == null)
+                {
+                    Logger.Debug("Diagnostic status cannot be sent: asset not found for controller, ExternalId=" + siteExternalId);
+                    continue;
+                }
+
+                SiteStatusMemory memory = GetSiteStatusMemory(ssd.SiteId);
+                var parameters = new List<Parameter>
+                {
+                    new Parameter("SUBSYSTEM_PLAN", memory.SubsystemPlan)
+                };
+                if (memory.RequestedActionList != 0)
+                {
+                    parameters.Add(new Parameter(((int)WellKnownDiagnosticParameters.PlanProgressId).ToString(), memory.RequestedActionList));
+                }
+
+                if (ssd.SiteStatus != null)
+                {
+                    var status = ssd.SiteStatus.PlannedLampStatus == PlannedLampStatusType.On ? WellKnownTrafficLightControllerStatusType.Online
+                        : ssd.SiteStatus.PlannedLampStatus == PlannedLampStatusType.FlashingYellow ? WellKnownTrafficLightControllerStatusType.Flash
+                        : WellKnownTrafficLightControllerStatusType.Dark;
+                    var mode = ssd.SiteStatus.HurryCallOrPoliceMode ? WellKnownTrafficLightControllerOperativeModeType.Manual
+                        : ssd.SiteStatus.StoredLinkMode == StoredLinkMode.FlexiLink || ssd.SiteStatus.StoredLinkMode == StoredLinkMode.MasterLink ? WellKnownTrafficLightControllerOperativeModeType.Linked
+                        : WellKnownTrafficLightControllerOperativeModeType.Isolated;
+                    parameters.Add(new Parameter(((int)WellKnownDiagnosticParameters.Status).ToString(), (int)status));
+                    parameters.Add(new Parameter(((int)WellKnownDiagnosticParameters.OperatingMode).ToString(), (int)mode));
+                    parameters.Add(new Parameter("LOCK", ssd.SiteStatus.CycleLength_LinkMode_LinkPlan_OffsetPlan_SplitPlan_SubsystemPlanLock));
+                    parameters.Add(new Parameter("DWELL", ssd.SiteStatus.Dwell));
+                }
+
+                if (ssd.PlanNumbers != null)
+                {
+                    parameters.Add(new Parameter(((int)WellKnownDiagnosticParameters.OffsetPlan).ToString(), (int)ssd.PlanNumbers.OffsetPlanNumber));
+                    parameters.Add(new Parameter("SPLIT_PLAN_NUMBER", (int)ssd.PlanNumbers.SplitPlanNumber));
+                }
+
+                result.Items.Add(new DiagnosticStatus
+                {
+                    AssociatedAsset = aController.Uid,
+                    StatusTime = receiveDate,
+                    Parameters = parameters
+                });
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Only the alarms that changed: one raised when its flag comes on, the same one ended when
+        /// the flag goes off. The raised alarms are kept in activeSitesAlarms until then.
+        /// </summary>
+        private AlarmCollection GetAlarmCollection(SiteStatusDataResponse response, DateTime receiveDate)
+        {
+            var result = new AlarmCollection
+            {
+                Items = new List<Alarm>()
+            };
+
+            foreach (var ssd in response.SiteStatusDataList.Where(x => x.SiteStatus?.AlarmDetails?.AlarmFlags != null))
+            {
+                string siteExternalId = ScatsUtils.GetSiteExternalId(ssd.SiteId);
+                Asset aController = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TrafficLightController));
+                if (aController == null || aController.Uid == null)
+                {
+                    continue;
+                }
+
+                lock (activeSitesAlarmsLock)
+                {
+                    foreach (var flag in ssd.SiteStatus.AlarmDetails.AlarmFlags)
+                    {
+                        string key = siteExternalId + "-" + flag.Key;
+                        if (flag.Value && !activeSitesAlarms.ContainsKey(key))
+                        {
+                            var alarm = new Alarm
+                            {
+                                ExternalId = siteExternalId,
+                                Code = flag.Key.ToString(),
+                                Description = flag.Key.GetDescription(),
+                                AssociatedAsset = aController.Uid,
+                                StartTime = receiveDate
+                            };
+                            activeSitesAlarms.Add(key, alarm);
+                            result.Items.Add(alarm);
+                        }
+                        else if (!flag.Value && activeSitesAlarms.TryGetValue(key, out Alarm alarm))
+                        {
+                            alarm.EndTime = receiveDate;
+                            activeSitesAlarms.Remove(key);
+                            result.Items.Add(alarm);
+                        }
+                    }
+                }
+            }
+
+            return result;
+        }
+
         /// <summary>
         /// check correctness of SignalGroupData
         /// </summary>

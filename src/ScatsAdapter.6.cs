@@ -11,7 +11,6 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
     using Braroro.Elvovia.TC.Libs.Abstractions.TcpClient;
     using Braroro.Elvovia.TC.Libs.DataModels;
     using Braroro.Elvovia.TC.Libs.Messaging;
-    using Braroro.Elvovia.TC.Omnia.ScatsAdapter.ControlData;
     using Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel;
     using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools;
 
@@ -19,7 +18,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
     {
         public static bool FirstAlign = true;
 
-        public static string logPath = "Log\\";
+        public static string logPath = "Log/";
         /// <summary>
         /// Per-site plan description. stageStarts has seven slots, one per StartA..StartG column,
         /// and -1 marks a stage not present in the plan.
@@ -142,6 +141,147 @@ drop table #TempCommands
             {
                 Logger.Error("Enable action list command failed: " + ex.Message);
                 Logger.Info(cmd);
+            }
+        }
+
+        /// <summary>
+        /// Maps each SCATS site to its Omnia controller; the site number is the controller's
+        /// external code.
+        /// </summary>
+        private void FillContrCodes()
+        {
+            ContrCodes.Clear();
+            try
+            {
+                using (var command = new SqlCommand("select ControllerID, ExternalCode from Controllers where Deleted = 0", this.dbOmnia))
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        if (!reader.IsDBNull(1) && int.TryParse(reader.GetString(1), out int iSite))
+                            ContrCodes[iSite] = reader.GetInt32(0);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Reading controller codes failed: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Rows of the action list query: region, key, commands. A key "id:" opens an action list
+        /// and holds its description, the keys "id:n" hold its command lines. Each action list
+        /// becomes a plan of the site its first I= command names; the first three action lists of
+        /// a controller take the plan types 10000..10002 whose commands EnableCommands grants.
+        /// </summary>
+        private void AlignActionLists(string[] fields, List<string[]> rows)
+        {
+            var actionLists = new List<ActionList>();
+            foreach (var row in rows)
+            {
+                int id = ActionList.GetId(row[1]);
+                if (id > 0)
+                    actionLists.Add(new ActionList { id = id, description = row[2], commands = "" });
+                else if (actionLists.Any() && row[1].StartsWith(actionLists.Last().id + ":"))
+                    actionLists.Last().commands += row[2] + "!";
+            }
+            Logger.Info($"{actionLists.Count} action lists read");
+
+            try
+            {
+                this.dbOmnia = new SqlConnection(sOmniaConn);
+                this.dbOmnia.Open();
+                FillContrCodes();
+                // Plans of action lists no longer in SCATS stay deleted.
+                using (var command = new SqlCommand("update PL_controllerPlans set Deleted = 1 where ControllerPlanTypeID between 10000 and 10002; select isnull(max(ControllerPlanID), 0) from PL_controllerPlans", this.dbOmnia))
+                    newControllerPlanID = (int)command.ExecuteScalar();
+
+                var plansPerSite = new Dictionary<int, int>();
+                foreach (var actionList in actionLists)
+                {
+                    int iSite = 0;
+                    if (!ScatsUtils.ReadParamInt(actionList.commands, "I", ref iSite))
+                    {
+                        Logger.Warn($"Action list {actionList.id} names no site");
+                        continue;
+                    }
+                    plansPerSite.TryGetValue(iSite, out int slot);
+                    if (slot > 2)
+                    {
+                        Logger.Warn($"Action list {actionList.id}: site {iSite} has three action lists already");
+                        continue;
+                    }
+                    plansPerSite[iSite] = slot + 1;
+                    int idContr;
+                    if (!ContrCodes.TryGetValue(iSite, out idContr))
+                        idContr = iSite;
+
+                    var pd = new PlanDescr { siteId = idContr };
+                    ScatsUtils.ReadParamInt(actionList.commands, "CL", ref pd.cl);
+                    SaveActionListPlan(idContr, actionList, 10000 + slot, pd.cl);
+                    // Stage percentages are given as A= .. G=; 0 marks the stage taking the rest.
+                    for (int stage = 0; stage < pd.stageStarts.Length; stage++)
+                    {
+                        int perc = 0;
+                        if (ScatsUtils.ReadParamInt(actionList.commands, ((char)('A' + stage)).ToString(), ref perc))
+                        {
+                            pd.stageOrder.Add(stage);
+                            pd.stagePerc.Add(perc);
+                            pd.perc += perc;
+                        }
+                    }
+                    if (pd.cl > 0 && pd.stageOrder.Any() && !InsertPlanDescr(pd, actionList.id))
+                        Logger.Warn($"Action list {actionList.id}: stage percentages do not make 100");
+                }
+
+                EnableCommands();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Action lists alignment failed: " + ex.Message);
+            }
+            finally
+            {
+                this.dbOmnia.Dispose();
+                this.dbOmnia = null;
+            }
+        }
+
+        private void SaveActionListPlan(int idContr, ActionList actionList, int idType, int cycleLength)
+        {
+            string sqlInsert = @"
+if exists (select ControllerPlanID from PL_controllerPlans
+	where ControllerID = @idContr and ProgressID = @idPlan and ControllerPlanTypeID = @idType)
+
+update PL_controllerPlans set Name = @name, Description = @description, CycleLength = @cycleLength,
+	Deleted = 0, LastUpdate = getdate(), Username = 'ScatsAdapter'
+	where ControllerID = @idContr and ProgressID = @idPlan and ControllerPlanTypeID = @idType
+
+else
+	insert into PL_controllerPlans(ControllerPlanID, ControllerID, ProgressID,
+		ControllerPlanTypeID, Name, Description, CycleLength, CreationTime, Username)
+		values (@newId, @idContr, @idPlan, @idType, @name, @description, @cycleLength, getdate(), 'ScatsAdapter')
+
+delete from PL_ScatsPlanDescr where ControllerId = @idContr and PlanProgressId = @idPlan
+";
+            try
+            {
+                using (SqlCommand command = new SqlCommand(sqlInsert, this.dbOmnia))
+                {
+                    command.Parameters.AddWithValue("@newId", ++newControllerPlanID);
+                    command.Parameters.AddWithValue("@idContr", idContr);
+                    command.Parameters.AddWithValue("@idPlan", actionList.id);
+                    command.Parameters.AddWithValue("@idType", idType);
+                    command.Parameters.AddWithValue("@name", "Action list " + actionList.id);
+                    command.Parameters.AddWithValue("@description", actionList.description ?? "");
+                    command.Parameters.AddWithValue("@cycleLength", cycleLength);
+                    command.ExecuteNonQuery();
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Error($"ControllerID {idContr} action list {actionList.id} db exception: {e.Message}");
             }
         }
 

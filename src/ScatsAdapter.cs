@@ -1,4 +1,3 @@
-using NetCoreServer;
 using Newtonsoft.Json;
 using Braroro.Elvovia.Libs.DependencyInjection;
 using Braroro.Elvovia.Libs.Serialization;
@@ -10,7 +9,6 @@ using Braroro.Elvovia.TC.Libs.Abstractions.Util;
 using Braroro.Elvovia.TC.Libs.DataAccess;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.Messaging;
-using Braroro.Elvovia.TC.Libs.PubSub;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Agents;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
@@ -245,9 +243,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
             // The asset is removed from all three agents, because the reply does not say which
             // agent queued it.
-            GetAgent(AssetType.Site).Remove(asset);
-            GetAgent(AssetType.Controller).Remove(asset);
-            GetAgent(AssetType.Region).Remove(asset);
+            GetAgent(AssetType.SignalGroup).Remove(asset);
+            GetAgent(AssetType.TrafficDetector).Remove(asset);
+            GetAgent(AssetType.Phase).Remove(asset);
         }
 
         //-------------------------------- dictRegions --------------------------------
@@ -465,7 +463,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
         private SqlConnection dbOmnia;
 
-        private Dictionary<int, int> ContrCodes = new Dictionary<int, int>(); // contrCode, siteId
+        private Dictionary<int, int> ContrCodes = new Dictionary<int, int>(); // siteId, ControllerID
 
         // subsystem for each site: (site, (subsys1, subsys2, ..) )
         private Dictionary<int, List<int>> dictSubsystems = new Dictionary<int, List<int>>();

@@ -49,6 +49,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                 // their requests.
                 lock (theLock)
                 {
+                    // An agent that returns early must not act on the previous response's assets.
+                    _omniaAssets = null;
                     var addAssets = GetAssets(response, sendAssets);
 
                     if (_omniaAssets != null && _omniaAssets.Any())

@@ -32,7 +32,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 				return assets;
 
 			var siteExternalId = ScatsUtils.GetSiteExternalId(response.SiteId);
-			var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TC_TrafficLightController));
+			var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TrafficLightController));
 			if(siteAsset == null)
 			{
 				Logger.Warn($"Phases cannot be sent to AssetManager: site not found for ExternalId={siteExternalId}");
@@ -81,7 +81,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 				Description = @"Phase " + phase.PhaseType.ToString(),
 				SystemUid = config.SystemUid,
 				Category = AssetCategoryType.Topology,
-				Type = AssetType.TC_Stage,
+				Type = AssetType.Stage,
 				LastUpdate = Clock.Now,
 				Parameters = new List<AssetParameter>{new AssetParameter("ProgressId", (int)phase.PhaseType) }
 			};

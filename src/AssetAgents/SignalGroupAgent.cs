@@ -34,7 +34,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 				return assets;
 
 			var siteExternalId = ScatsUtils.GetSiteExternalId(response.SiteId);
-			var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TC_TrafficLightController));
+			var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.SystemUid, AssetType.TrafficLightController));
 			if (siteAsset == null)
 			{
 				Logger.Warn($"Signal groups cannot be sent to AssetManager: site not found for ExternalId={siteExternalId}");
@@ -102,7 +102,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 				Description = "",
 				SystemUid = config.SystemUid,
 				Category = AssetCategoryType.Topology,
-				Type = AssetType.TC_SignalGroup,
+				Type = AssetType.SignalGroup,
 				LastUpdate = Clock.Now,
 				DeviceType = deviceType.ToString(),
 				Parameters = new List<AssetParameter> { new AssetParameter("ProgressId", signalGroup.SignalGroupNumber) }

@@ -13,8 +13,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
     using Libs.DataModels;
     using Libs.Messaging;
     using Libs.StatusMap;
-    using Omnia.ScatsAdapter.Parser;
-    using Omnia.ScatsAdapter.Tools;
+    using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser;
+    using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools;
 
     /// <inheritdoc />
     /// <summary>

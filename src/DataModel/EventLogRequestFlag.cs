@@ -9,6 +9,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
         AlarmDisplayFlag = 2,
         EventLogFlag = 4,
         AlarmTypeFlag = 16,
-        FaultFlag = 64
+        FaultFlag = 64,
+        FlagsPresentFlag = 128
     }
 }

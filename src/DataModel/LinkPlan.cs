@@ -94,7 +94,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
         /// </summary>
         public static LinkPlan SetRemove(LinkPlan plan, bool removeAction)
         {
-            var actionType = plan != null ? plan.ActionType : (removeAction ? LinkPlanActionType.RemoveLinkPlan : LinkPlanActionType.SetLinkPlan);
+            var actionType = plan != null ? plan.ActionType : (removeAction ? LinkPlanActionType.RemoveLinkPlanLock : LinkPlanActionType.SetLinkPlan);
             plan = plan ?? new LinkPlan();
             plan.ActionType = actionType;
             return plan;

@@ -27,9 +27,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 (byte) RequestType
             };
 
-            // Types up to AcknowledgedAlarms are query-only and carry just the type byte. Later
+            // Types up to ConnectToAlarmManager are query-only and carry just the type byte. Later
             // types add the user id, 3 padding bytes, and a double word per alarm id.
-            if (RequestType > AlarmRequestType.AcknowledgedAlarms)
+            if (RequestType > AlarmRequestType.ConnectToAlarmManager)
             {
                 body.Add((byte)UserId);
                 body.AddRange(new byte[3]);
@@ -46,7 +46,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         protected override string ValidationError()
         {
             // Only the types that carry a user and alarm ids need validation.
-            if (RequestType <= AlarmRequestType.AcknowledgedAlarms)
+            if (RequestType <= AlarmRequestType.ConnectToAlarmManager)
             {
                 return null;
             }

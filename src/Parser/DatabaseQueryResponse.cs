@@ -42,7 +42,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             IsLastRecord = ScatsUtils.BitToBool(controlFlag, 6);
 
             //column names and data
-            if (ResponseType == QueryResponseType.DataRow || ResponseType == QueryResponseType.ColumnHeadings)
+            if (ResponseType == QueryResponseType.Record || ResponseType == QueryResponseType.ColumnHeadings)
             {
                 // The text runs from offset up to data length + 2. For example, a data length of
                 // 20 with offset 6 gives 16 characters.

@@ -52,7 +52,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             if (AlarmRequest != null)
             {
                 var type = (byte)0xFF;
-                if (AlarmRequest.RequestAlarmType == EventLogRequestAlarmType.AlarmTypeValue)
+                if (AlarmRequest.RequestAlarmType == EventLogRequestAlarmType.AlarmTypeAllocatedByRta)
                 {
                     type = (byte)AlarmRequest.AlarmTypeValue;
                 }
@@ -79,7 +79,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             if (AlarmRequest != null)
             {
-                if (AlarmRequest.RequestAlarmType == EventLogRequestAlarmType.AlarmTypeValue)
+                if (AlarmRequest.RequestAlarmType == EventLogRequestAlarmType.AlarmTypeAllocatedByRta)
                 {
                     var message = ScatsValidation.RangeValuesValidation(AlarmRequest.AlarmTypeValue, 1, 254, "AlarmRequest.AlarmTypeValue");
                     if (!string.IsNullOrEmpty(message))

@@ -42,16 +42,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             else
             {
                 IncidentPlanList = new List<IncidentPlan>();
-                if (ResponseType == IncidentPlanResponseType.Info)
+                if (ResponseType == IncidentPlanResponseType.FullUpdate)
                 {
                     iRes++; // 1 byte PAD
                 }
 
-                var minRecordLength = ResponseType == IncidentPlanResponseType.Info ? 11 : 7;
+                var minRecordLength = ResponseType == IncidentPlanResponseType.FullUpdate ? 11 : 7;
                 while (iRes < responseLength && iRes + minRecordLength <= response.Length)
                 {
                     var incidentPlan = new IncidentPlan();
-                    if (ResponseType == IncidentPlanResponseType.Info)
+                    if (ResponseType == IncidentPlanResponseType.FullUpdate)
                     {
                         incidentPlan.IncidentPlanName = ScatsUtils.BytesToStringWithZeroEnding(response, iRes, out iRes);
                         incidentPlan.IncidentPlanId = ScatsUtils.DoubleWordBytesToUint(response, iRes, out iRes);
@@ -102,7 +102,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 var src = new IncidentPlanSourceActions();
                 var sepIndex = data.IndexOf(":", System.StringComparison.Ordinal);
                 var iPlanNumberPart = data.Substring(0, sepIndex);
-                src.SourceType = (iPlanNumberPart.ToLower().Contains("region")) ? SourceType.Region : SourceType.Central;
+                src.SourceType = (iPlanNumberPart.ToLower().Contains("region")) ? SourceType.Region : SourceType.CentralManager;
                 if (src.SourceType == SourceType.Region)
                 {
                     src.RegionName = iPlanNumberPart.Substring(7);

@@ -13,7 +13,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
         protected override byte[] GetMessageBody()
         {
-            return new[] { (byte)SubCommandType.RequestOutputMessage, (byte)SequenceNumber };
+            return new[] { (byte)RampMeteringRequestType.RampMeteringSystemRequest, (byte)SequenceNumber };
         }
 
         protected override string ValidationError()

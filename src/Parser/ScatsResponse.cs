@@ -7,6 +7,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 {
     public abstract class ScatsResponse : ScatsMessage
     {
+        /// <summary>
+        /// The two length bytes, the type byte and one more byte come before the data that the
+        /// responses built on this count read.
+        /// </summary>
+        protected const int CountSkippedBytes = 4;
+
         protected ScatsResponse()
         {
             

@@ -21,7 +21,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             int index = 3; // index to data
             Status = (SiteGraphicsResponseStatus)response.ByteToUshort(index, out index);
-            if (Status != SiteGraphicsResponseStatus.Ok)
+            if (Status != SiteGraphicsResponseStatus.Success)
             {
                 Logger.Debug("SiteGraphicsResponse: " + Status.ToString());
             }

@@ -363,7 +363,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             siteData.SpecialFacilities.Yplus = ScatsUtils.BitsToUshort(specialFacilities, 0, 1);
             siteData.SpecialFacilities.Yminus = ScatsUtils.BitsToUshort(specialFacilities, 1, 1);
             siteData.SpecialFacilities.Zplus = ScatsUtils.BitsToUshort(specialFacilities, 2, 1);
-            siteData.SpecialFacilities.Zplus = ScatsUtils.BitsToUshort(specialFacilities, 3, 1);
+            siteData.SpecialFacilities.Zminus = ScatsUtils.BitsToUshort(specialFacilities, 3, 1);
             siteData.SpecialFacilities.ControllerMode = (ControllerMode)ScatsUtils.BitsToUshort(specialFacilities, 5, 7);
 
             Byte locks = response[iRes++];

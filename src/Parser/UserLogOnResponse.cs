@@ -25,8 +25,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             SequenceNumber = ScatsUtils.ByteToUshort(response, cursor, out cursor);
             UserId = ScatsUtils.ByteToUshort(response, cursor, out cursor);
             var status = ScatsUtils.ByteToUshort(response, cursor, out cursor);
-            Status = status == 0xfe ? UserLogOnresponseStatus.UserIdOrPasswordIncorrect : UserLogOnresponseStatus.Success;
-            if (Status == UserLogOnresponseStatus.Success)
+            Status = status == 0xfe ? UserLogOnresponseStatus.PasswordError : UserLogOnresponseStatus.SuccessfulLogon;
+            if (Status == UserLogOnresponseStatus.SuccessfulLogon)
             {
                 UserAccessLevel = status;
             }

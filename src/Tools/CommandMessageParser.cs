@@ -36,7 +36,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             ushort? siteId = null;
             try
             {
-                Asset siteAsset = this.GetAsset(command, AssetType.Site);
+                Asset siteAsset = this.GetAsset(command, AssetType.TrafficLightController);
                 if (siteAsset == null)
                 {
                     return null;
@@ -93,7 +93,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             ushort? siteId = null;
             try
             {
-                var siteAsset = this.GetAsset(command, AssetType.Site);
+                var siteAsset = this.GetAsset(command, AssetType.TrafficLightController);
                 if (siteAsset == null)
                 {
                     return null;
@@ -258,7 +258,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
         {
             try
             {
-                var siteAsset = this.GetAsset(command, AssetType.Site);
+                var siteAsset = this.GetAsset(command, AssetType.TrafficLightController);
                 if (siteAsset == null)
                 {
                     return null;

@@ -15,7 +15,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
     /// </summary>
     public static class ScatsUtils
     {
-        public static ushort GetMessageDataLength(byte[] message, int offset=0)
+        public static ushort GetMessageDataLength(this byte[] message, int offset=0)
         {
             return (ushort)((message[offset] << 8) | message[offset + 1]);
         }
@@ -41,7 +41,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return (MessageType)(message[offset + sizeof(ushort)]);
         }
 
-        public static bool IsValidMessage(byte[] message, MessageType messageType)
+        public static bool IsValidMessage(this byte[] message, MessageType messageType)
         {
             // A message longer than its declared length still passes; only a shorter one fails.
             // Any index error is reported as invalid.
@@ -67,19 +67,19 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return true;
         }
 
-        public static ushort ByteToUshort(byte[] message, int position, out int positionToIncrement)
+        public static ushort ByteToUshort(this byte[] message, int position, out int positionToIncrement)
         {
             ushort tmp = message[position];
             positionToIncrement = position + 1;
             return tmp;
         }
 
-        public static ushort WordBytesToUshort(byte[] message, int position)
+        public static ushort WordBytesToUshort(this byte[] message, int position)
         {
             return (ushort)WordBytesToInt(message, position);
         }
 
-        public static ushort WordBytesToUshort(byte[] message, int position, out int positionToIncrement)
+        public static ushort WordBytesToUshort(this byte[] message, int position, out int positionToIncrement)
         {
             ushort result = (ushort)WordBytesToInt(message, position);
             positionToIncrement = position + 2;
@@ -87,19 +87,19 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return result;
         }
 
-        public static int WordBytesToInt(byte[] message, int position)
+        public static int WordBytesToInt(this byte[] message, int position)
         {
             return message[position + 1] + (message[position] << 8);
         }
 
-        public static int WordBytesToInt(byte[] message, int position, out int positionToIncrement)
+        public static int WordBytesToInt(this byte[] message, int position, out int positionToIncrement)
         {
             int result = WordBytesToInt(message, position);
             positionToIncrement = position + 2;
             return result;
         }
 
-        public static int SixelDecodeWord(byte[] message, ref int position)
+        public static int SixelDecodeWord(this byte[] message, ref int position)
         {
             // Each byte carries 6 bits stored as value+63, low 6 bits first. Bytes 64,65 give 1 |
             // (2 << 6) = 129.
@@ -108,7 +108,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return result;
         }
 
-        public static byte[] UshortToWordBytes(ushort value)
+        public static byte[] UshortToWordBytes(this ushort value)
         {
             return new byte[2] { (byte)(value >> 8), (byte)value };
         }
@@ -129,7 +129,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return 4;
         }
 
-        public static uint DoubleWordBytesToUint(byte[] source, int position, out int positionToIncrement)
+        public static uint DoubleWordBytesToUint(this byte[] source, int position, out int positionToIncrement)
         {
             // The int overflows when the top byte is 128 or more. In the default unchecked context
             // the cast to uint restores the original bit pattern.
@@ -138,12 +138,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return (uint)result;
         }
 
-        public static byte[] UintToDoubleWordBytes(uint iValue) 
+        public static byte[] UintToDoubleWordBytes(this uint iValue) 
         {
             return new byte[4] { (byte)(iValue >> 24), (byte)(iValue >> 16), (byte)(iValue >> 8), (byte)iValue };
         }
 
-        public static long BytesToLong(byte[] source, int position, int bytesNumber, out int positionToIncrement)
+        public static long BytesToLong(this byte[] source, int position, int bytesNumber, out int positionToIncrement)
         {
             long iValue = 0;
             // Big-endian; at most 8 bytes fit in a long, and a zero count returns 0.
@@ -186,7 +186,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return responseTime;
         }
 
-        public static int BitsToInt(int value, int bitStart, int bitNumber)
+        public static int BitsToInt(this int value, int bitStart, int bitNumber)
         {
             value >>= bitStart;
             int mask = (1 << bitNumber) - 1;
@@ -200,17 +200,27 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return value & mask;
         }
 
-        public static ushort BitsToUshort(uint value, int bitStart, int bitsNumber)
+        public static ushort BitsToUshort(this uint value, int bitStart, int bitsNumber)
         {
             return (ushort)(BitsToUint(value, bitStart, bitsNumber));
         }
 
-        public static bool BitToBool(uint value, int bitStart)
+        public static bool BitToBool(this uint value, int bitStart)
         {
             return BitsToUint(value, bitStart, 1) > 0 ? true : false;
         }
 
-        public static DateTime DoubleWordToDataTime(byte[] message, int position, out int positionToIncrement, DateTimeKind kind = DateTimeKind.Utc)
+        public static bool BitToBool(this ushort value, int bitStart)
+        {
+            return BitToBool((uint)value, bitStart);
+        }
+
+        public static ushort BitsToUshort(this ushort value, int bitStart, int bitsNumber)
+        {
+            return BitsToUshort((uint)value, bitStart, bitsNumber);
+        }
+
+        public static DateTime DoubleWordToDataTime(this byte[] message, int position, out int positionToIncrement, DateTimeKind kind = DateTimeKind.Utc)
         {
             ushort firstHalf = ScatsUtils.WordBytesToUshort(message, position);
             ushort secondHalf = ScatsUtils.WordBytesToUshort(message, position + 2);
@@ -241,7 +251,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
                                                          (dateTime.Hour << 27)));
         }
 
-        public static byte[] TimeStampToWordBytes(DateTime timeStamp, bool extendedTagDataIncluded)
+        public static byte[] TimeStampToWordBytes(this DateTime timeStamp, bool extendedTagDataIncluded)
         {
             // Seconds go in bits 0-5, minutes in bits 8-13, and bit 15 flags extended tag data.
             return ScatsUtils.UshortToWordBytes((ushort)(0 | timeStamp.Second |
@@ -249,7 +259,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
                                                         (Convert.ToUInt16(extendedTagDataIncluded) << 15)));
         }
 
-        public static DateTime WordBytesToTimeStamp(byte[] message, int position, out int positionToIncrement)
+        public static DateTime WordBytesToTimeStamp(this byte[] message, int position, out int positionToIncrement)
         {
             ushort halfWord = ScatsUtils.WordBytesToUshort(message, position, out positionToIncrement);
             ushort seconds = ScatsUtils.BitsToUshort(halfWord, 0, 6);
@@ -271,17 +281,22 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             }
         }
 
-        public static bool BitmaskToBool(uint source, uint bitmask)
+        public static bool BitmaskToBool(this uint source, uint bitmask)
         {
             return (source & bitmask) == bitmask;
         }
 
-        public static byte[] StringToBytes(string str)
+        public static bool BitmaskToBool(this ushort source, uint bitmask)
+        {
+            return BitmaskToBool((uint)source, bitmask);
+        }
+
+        public static byte[] StringToBytes(this string str)
         {
             return Encoding.ASCII.GetBytes(str);
         }
 
-        public static byte[] StringToBytes(string str, ushort bytesNum)
+        public static byte[] StringToBytes(this string str, ushort bytesNum)
         {
             byte[] bytes = new byte[bytesNum];
             for (int i = 0; i < bytesNum; i++)
@@ -300,7 +315,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return strBytes.ToArray();
         }
 
-        public static string BytesToStringWithTrailingZero(byte[] message, int position, int numBytes, out int positionToIncrement)
+        public static string BytesToStringWithTrailingZero(this byte[] message, int position, int numBytes, out int positionToIncrement)
         {
             int bytesIndex = 0;
 
@@ -317,7 +332,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return Encoding.ASCII.GetString(message, position, bytesIndex);
         }
 
-        public static string BytesToStringWithCharEnding(byte[] message, int position, int endAsciiValue, out int positionToIncrement)
+        public static string BytesToStringWithCharEnding(this byte[] message, int position, int endAsciiValue, out int positionToIncrement)
         {
             int currentPosition = position;
             int bytesEnd = message.Length;
@@ -376,7 +391,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return result;
         }
 
-        public static byte[] GetBytes(byte[] message, int position, int numBytes, out int positionToIncrement)
+        public static byte[] GetBytes(this byte[] message, int position, int numBytes, out int positionToIncrement)
         {
             byte[] bytes = new byte[numBytes];
             Array.Copy(message, position, bytes, 0, numBytes);
