@@ -57,7 +57,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
           SubsystemPlan plan,
           bool removeAction)
         {
-            SubsystemPlanActionType subsystemPlanActionType = plan == null ? (removeAction ? SubsystemPlanActionType.RemoveSubsystemPlanLock : SubsystemPlanActionType.SetSubsystemPlan) : plan.ActionType;
+            SubsystemPlanActionType subsystemPlanActionType = plan == null ? (removeAction ? SubsystemPlanActionType.RemoveSubsystemPlanLock : SubsystemPlanActionType.ActiveSubsystemPlan) : plan.ActionType;
             SubsystemPlan subsystemPlan = plan;
             if (plan == null)
             {
