@@ -203,6 +203,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
         private readonly string assetsFile = Path.GetTempFileName();
         private readonly string id;
 
+        static ServiceHost()
+        {
+            // The service's loops block pool threads; without spare ones each start waits for the pool to grow.
+            ThreadPool.SetMinThreads(64, 64);
+        }
+
         public ServiceHost(ScatsPeer peer, IEnumerable<Asset> assets, IDictionary<string, string> settings = null)
         {
             this.Peer = peer;
