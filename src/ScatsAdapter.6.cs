@@ -243,7 +243,7 @@ drop table #TempCommands
             }
             finally
             {
-                this.dbOmnia.Dispose();
+                this.dbOmnia?.Dispose();
                 this.dbOmnia = null;
             }
         }

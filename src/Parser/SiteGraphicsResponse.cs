@@ -29,7 +29,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             SiteId = response.WordBytesToUshort(index,out index);
             Logger.Info("Site graphics site " + SiteId.ToString());
 
-            int MessageDataLength = response.GetMessageDataLength() + 2 - index;    // MessageDataLength = from message type to CRC including
+            int MessageDataLength = response.GetMessageDataLength() + 2;    // MessageDataLength = end of the records, from message type to CRC including
 
             Data = new Dictionary<SiteGraphicsRecordType, SiteGraphicsRecord>();
             while (index < MessageDataLength)
