@@ -496,77 +496,83 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
         private void ReadSysLx(string filename)
         {
-            using (StreamReader inputFile = new StreamReader(logPath + filename))
+            try
             {
-                Dictionary<int, List<int>> dictSubs = new Dictionary<int, List<int>>();
-
-                string line;
-                int iSite = 0;
-                int iSubs = 0;
-                string sPlans = "";
-                int iLine = 0;
-                while ((line = inputFile.ReadLine()) != null)
+                using (StreamReader inputFile = new StreamReader(logPath + filename))
                 {
-                    iLine++;
-                    // The file is read as a sequence. An INT line sets the site, and the S# line
-                    // that follows assigns that site to a subsystem. Both values are reset after
-                    // use, so a site that has no S# line is dropped.
-                    if (ScatsUtils.ReadParamInt(line, "INT", ref iSite))
-                        continue;
-                    if (ScatsUtils.ReadParamInt(line, "S#", ref iSubs))
+                    Dictionary<int, List<int>> dictSubs = new Dictionary<int, List<int>>();
+
+                    string line;
+                    int iSite = 0;
+                    int iSubs = 0;
+                    string sPlans = "";
+                    int iLine = 0;
+                    while ((line = inputFile.ReadLine()) != null)
                     {
-                        if (iSubs > 0 && iSite > 0)
+                        iLine++;
+                        // The file is read as a sequence. An INT line sets the site, and the S# line
+                        // that follows assigns that site to a subsystem. Both values are reset after
+                        // use, so a site that has no S# line is dropped.
+                        if (ScatsUtils.ReadParamInt(line, "INT", ref iSite))
+                            continue;
+                        if (ScatsUtils.ReadParamInt(line, "S#", ref iSubs))
                         {
-                            if (!dictSubs.ContainsKey(iSubs))
-                                dictSubs.Add(iSubs, new List<int>());
-                            dictSubs[iSubs].Add(iSite);
-                            iSite = 0;
-                            iSubs = 0;
-                        }
-                        else
-                        {
-                            Logger.Warn($"File {filename} at line {iLine} contains invalid subystem {iSubs} site {iSite}");
-                        }
-                        continue;
-                    }
-                    // An SS line selects the subsystem that the next FCL line applies to. A
-                    // subsystem that had no sites listed before it is rejected with a warning.
-                    if (ScatsUtils.ReadParamInt(line, "SS", ref iSubs))
-                        continue;
-                    if (ScatsUtils.ReadParamText(line, "FCL", ref sPlans))
-                    {
-                        string[] sLengths = sPlans.Split(',');
-                        if (sLengths.Length > 0 && iSubs > 0 && dictSubs.ContainsKey(iSubs))
-                        {
-                            int[] iLengths = new int[sLengths.Length];
-                            for (int i = 0; i < sLengths.Length; i++)
-                                int.TryParse(sLengths[i], out iLengths[i]);
-                            // The database connection is opened lazily, only when the first valid
-                            // FCL line appears. ContrCodes is loaded at that point and the
-                            // connection is closed after the file has been read.
-                            if (dbOmnia == null)
+                            if (iSubs > 0 && iSite > 0)
                             {
-                                // open sql
-                                dbOmnia = new SqlConnection(sOmniaConn);
-                                dbOmnia.Open();
-                                FillContrCodes();
+                                if (!dictSubs.ContainsKey(iSubs))
+                                    dictSubs.Add(iSubs, new List<int>());
+                                dictSubs[iSubs].Add(iSite);
+                                iSite = 0;
+                                iSubs = 0;
                             }
-                            foreach (int iSiteNr in dictSubs[iSubs])
+                            else
                             {
-                                int idContr;
-                                // A site with no controller code mapping falls back to using the
-                                // site number as the ControllerID.
-                                if (!ContrCodes.TryGetValue(iSiteNr, out idContr))
-                                    idContr = iSiteNr;
-                                SaveCyclePlans(idContr, iLengths);
+                                Logger.Warn($"File {filename} at line {iLine} contains invalid subystem {iSubs} site {iSite}");
                             }
                             continue;
                         }
-                        else
-                            Logger.Warn($"File {filename} at line {iLine} contains invalid subystem {iSubs} cycle lengths ({sPlans})");
+                        // An SS line selects the subsystem that the next FCL line applies to. A
+                        // subsystem that had no sites listed before it is rejected with a warning.
+                        if (ScatsUtils.ReadParamInt(line, "SS", ref iSubs))
+                            continue;
+                        if (ScatsUtils.ReadParamText(line, "FCL", ref sPlans))
+                        {
+                            string[] sLengths = sPlans.Split(',');
+                            if (sLengths.Length > 0 && iSubs > 0 && dictSubs.ContainsKey(iSubs))
+                            {
+                                int[] iLengths = new int[sLengths.Length];
+                                for (int i = 0; i < sLengths.Length; i++)
+                                    int.TryParse(sLengths[i], out iLengths[i]);
+                                // The database connection is opened lazily, only when the first valid
+                                // FCL line appears. ContrCodes is loaded at that point and the
+                                // connection is closed after the file has been read.
+                                if (dbOmnia == null)
+                                {
+                                    // open sql
+                                    dbOmnia = new SqlConnection(sOmniaConn);
+                                    dbOmnia.Open();
+                                    FillContrCodes();
+                                }
+                                foreach (int iSiteNr in dictSubs[iSubs])
+                                {
+                                    int idContr;
+                                    // A site with no controller code mapping falls back to using the
+                                    // site number as the ControllerID.
+                                    if (!ContrCodes.TryGetValue(iSiteNr, out idContr))
+                                        idContr = iSiteNr;
+                                    SaveCyclePlans(idContr, iLengths);
+                                }
+                                continue;
+                            }
+                            else
+                                Logger.Warn($"File {filename} at line {iLine} contains invalid subystem {iSubs} cycle lengths ({sPlans})");
+                        }
                     }
+                    inputFile.Close();
                 }
-                inputFile.Close();
+            }
+            finally
+            {
                 if(dbOmnia != null)
                 {
                     // close sql

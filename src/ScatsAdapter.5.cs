@@ -259,7 +259,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                             {
                                 Measurement tscControllerState = new Measurement
                                 {
-                                    Type = MeasurementType.TrafficSignalControllerGroupState,
+                                    Type = MeasurementType.TrafficSignalControllerState,
                                     DataType = MeasurementDataType.Numeric,
                                     MeasurementTime = sgdTimestamp,
                                     AssociatedAsset = aController.Uid,

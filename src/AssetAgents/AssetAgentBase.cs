@@ -42,6 +42,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 
         public void Send(SiteGraphicsResponse response)
         {
+            List<Asset> addAssets = null;
             try
             {
                 // One lock covers GetAssets and all three sends, so Remove cannot change
@@ -51,7 +52,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                 {
                     // An agent that returns early must not act on the previous response's assets.
                     _omniaAssets = null;
-                    var addAssets = GetAssets(response, sendAssets);
+                    addAssets = GetAssets(response, sendAssets);
 
                     if (_omniaAssets != null && _omniaAssets.Any())
                     {
@@ -112,8 +113,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
             catch (Exception ex)
             {
                 // A broker failure stops any later requests in this call; requests already sent
-                // are not rolled back.
+                // are not rolled back. The assets to add are forgotten, so a later response adds
+                // them again.
                 Logger.Warn($"Send response of site \"{response.SiteId}\" failed:{ex.Message}", ex);
+                addAssets?.ForEach(a => Remove(a));
             }
         }
 

@@ -66,6 +66,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config
 
         string ControllerAlarmsApi { get; set; }
 
+        string ControllerAlarmsApiToken { get; set; }
+
         string DetectorDiagnosticApi { get; set; }
 
         bool SendToOmniaServer { get; set; }

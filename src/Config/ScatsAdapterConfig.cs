@@ -81,6 +81,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config
 
         public string ControllerAlarmsApi { get; set; }
 
+        public string ControllerAlarmsApiToken { get; set; }
+
         public bool AlignActionLists { get; set; }
         
         public bool DeleteAnagraphic { get; set; }

@@ -114,8 +114,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Omnia
 
                     if (alarm.Parameters != null)
                     {
-                        // Alarm parameter values are sent as text; a null value throws here.
-                        alarm.Parameters.ToList().ForEach(par => omniaAlarm.AlarmParameters.Add(new { par.Key, Value = par.Value.ToString() }));
+                        // Alarm parameter values are sent as text; a null value stays null.
+                        alarm.Parameters.ToList().ForEach(par => omniaAlarm.AlarmParameters.Add(new { par.Key, Value = par.Value?.ToString() }));
                     }
 
                     diagnosticStatus.Alarms.Add(omniaAlarm);
@@ -151,7 +151,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Omnia
 
                     if (alarm.Parameters != null)
                     {
-                        alarm.Parameters.ToList().ForEach(par => omniaAlarm.AlarmParameters.Add(new { par.Key, Value = par.Value.ToString() }));
+                        alarm.Parameters.ToList().ForEach(par => omniaAlarm.AlarmParameters.Add(new { par.Key, Value = par.Value?.ToString() }));
                     }
 
                     alarmsCollection.Alarms.Add(omniaAlarm);

@@ -59,7 +59,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Omnia
                     request.EndPoint = config.ControllerAlarmsApi;
                     request.Method = System.Net.Http.HttpMethod.Post;
                     request.AddHeaderAccept("application/json");
-                    request.AddParameter(new RestParameter("token", "123"));
+                    request.AddParameter(new RestParameter("token", config.ControllerAlarmsApiToken));
                     // The controller is identified to the server by its associated asset, sent as
                     // the guid parameter.
                     request.AddParameter(new RestParameter("guid", item.AssociatedAsset));

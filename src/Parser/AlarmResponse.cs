@@ -104,6 +104,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                             }
                         }
                     }
+                    // The next record starts where the length byte says, whatever was read.
+                    startIndex = nextItemStartIndex;
                 }
             }
         }

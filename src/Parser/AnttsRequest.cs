@@ -82,10 +82,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     return $"tag \"{tag.TagId}\" - " + error;
                 }
 
-                // A tag with null ExtendingTagData throws here instead of returning an error.
-                if (tag.ExtendingTagData.Length != ExtendingTagLength)
+                if (tag.ExtendingTagData?.Length != ExtendingTagLength)
                 {
-                    return $"tag \"{tag.TagId}\" - ExtendingTagData length \"{tag.ExtendingTagData.Length}\"not valid ({ExtendingTagLength} bytes need)";
+                    return $"tag \"{tag.TagId}\" - ExtendingTagData length \"{tag.ExtendingTagData?.Length}\"not valid ({ExtendingTagLength} bytes need)";
                 }
             }
 

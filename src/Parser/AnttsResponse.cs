@@ -24,9 +24,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             int startIndex = CountSkippedBytes;
             Timestamp = response.WordBytesToTimeStamp(startIndex, out startIndex);
-            // Bit 15 of the word at startIndex decides whether each tag carries 8 bytes of
-            // extended data.
-            bool noError = response.WordBytesToUshort(startIndex).BitToBool(15);
+            // Bit 15 of the timestamp word decides whether each tag carries 8 bytes of extended
+            // data.
+            bool noError = response.WordBytesToUshort(CountSkippedBytes).BitToBool(15);
 
             Tags = new List<SiteTag>();
             var dataLen = response.GetMessageDataLength(0);

@@ -58,10 +58,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                         var dwellPhasesBytes = Encoding.ASCII.GetBytes((string)item2);
                         foreach (var dwellPhaseByte in dwellPhasesBytes)
                         {
-                            // Letters A to H map to bits 0 to 7, and other characters are ignored.
-                            // For example, "AC" sets 0b0000_0101. Note that 'H' sets bit 7, the
-                            // same bit NO_SKIP sets.
-                            if ('A' <= dwellPhaseByte && dwellPhaseByte <= 'H')
+                            // Letters A to G map to bits 0 to 6, and other characters are ignored,
+                            // so bit 7 stays for NO_SKIP. For example, "AC" sets 0b0000_0101.
+                            if ('A' <= dwellPhaseByte && dwellPhaseByte <= 'G')
                             {                               
                                 AlternateDwellPhases |= (byte) (1 << dwellPhaseByte - 'A');
                             }

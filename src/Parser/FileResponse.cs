@@ -60,6 +60,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             if (ErrorCode != 0)
             {
                 IsReading = false;
+                ReceivedFile?.Close();
+                ReceivedFile = null;
                 return;
             }
             if (requestType == FileRequestType.Open)

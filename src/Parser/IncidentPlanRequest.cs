@@ -88,7 +88,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
         private bool UpdateAction => ActionType == IncidentPlanActionType.UPDATE_DATA || ActionType == IncidentPlanActionType.DELETE_PLAN;
 
-        private byte Flags => (byte)((IsNotFirstMessage ? 0b00000001 : 0) | (IsLastMessage ? 0b00000001 : 0) | (UpdateAction ? 0b01000000 : (byte)ActionType));
+        private byte Flags => (byte)((IsNotFirstMessage ? 0b00000001 : 0) | (IsLastMessage ? 0b00000010 : 0) | (UpdateAction ? 0b01000000 : (byte)ActionType));
 
         protected override byte[] GetMessageBody()
         {

@@ -80,11 +80,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             retVal.IncidentOn = ScatsUtils.BitToBool(i, bit++); 
             if (ScatsUtils.BitToBool(i, bit++))
             {
-                retVal.RegionTimeout = ScatsUtils.ByteToUshort(response, iRes, out iResToIncrease) == 1; // For some reason - 0x1 = true, not the expected return of 0x0 = true
+                retVal.RegionTimeout = ScatsUtils.ByteToUshort(response, iResToIncrease, out iResToIncrease) == 1; // For some reason - 0x1 = true, not the expected return of 0x0 = true
             }
             if (ScatsUtils.BitToBool(i, bit++))
             {
-                retVal.RegionActionDataError = ScatsUtils.ByteToUshort(response, iRes, out iResToIncrease) == 1; // For some reason - 0x1 = true, not the expected return of 0x0 = true
+                retVal.RegionActionDataError = ScatsUtils.ByteToUshort(response, iResToIncrease, out iResToIncrease) == 1; // For some reason - 0x1 = true, not the expected return of 0x0 = true
             }
             retVal.RegionWait = ScatsUtils.BitToBool(i, bit++);
             retVal.CentralManagerTimeout = ScatsUtils.BitToBool(i, bit++);

@@ -223,8 +223,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             if (MarriageDivorce != null)
             {
-                // Throws when MarriageDivorceSelection has no value, since Value is read without a
-                // check.
+                // Validation makes sure MarriageDivorceSelection has a value.
                 messageBodyList.Add((byte)MarriageDivorce.MarriageDivorceSelection.Value);
                 var duration = MarriageDivorce.PermanentMarriageDivorceLock ? PermanentDurationValue : MarriageDivorce.MarriageDivorceLockDuration;
                 messageBodyList.AddRange(ScatsUtils.UshortToWordBytes((ushort)duration));
@@ -269,6 +268,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                                 CyclePlanValidation() ??
                                 SubsystemPlanValidation() ??
                                 LinkPlanValidation() ??
+                                (MarriageDivorce is null ? null : ScatsValidation.NotNullValidation(MarriageDivorce.MarriageDivorceSelection, nameof(MarriageDivorce.MarriageDivorceSelection))) ??
                                 MariageDivorceLockTimeValidation();
                     }
                 }

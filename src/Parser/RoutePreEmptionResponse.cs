@@ -63,7 +63,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             }
             else
             {
-                ResponseStatus = (RoutePreEmptionresponseStatus)secondByte.BitsToUshort(0, 1);
+                ResponseStatus = (RoutePreEmptionresponseStatus)secondByte.BitsToUshort(0, 2);
             }
 
 

@@ -64,6 +64,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     detectorFeeder = new DetectorFeeders();
                     detectorFeeder.DetectorFeederNumber = response.ByteToUshort(iFrom, out iFrom) - 63;
                 }
+                else if (iFrom + 2 >= response.Length)
+                {
+                    // One or two bytes left hold no point and end the record.
+                    iFrom = response.Length;
+                }
                 else
                 {
                     var detectorPolyline = new Polyline();

@@ -41,7 +41,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 {
                     sgRecord.MergeFrom(response, index, out index);
                 }
-                if (!Data.ContainsKey(sgr))
+                if (sgRecord != null && !Data.ContainsKey(sgr))
                 {
                     Data.Add(sgr, sgRecord);
                 }

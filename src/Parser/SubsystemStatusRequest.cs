@@ -41,6 +41,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
         public void SetRegions(Dictionary<int, string> dictRegions)
         {
+            // The regions given replace the default region 1.
+            if (dictRegions.Count > 0)
+                regionBitmask = 0;
             foreach (var key in dictRegions.Keys)
             {
                 regionBitmask |= (ulong)1 << (key-1);

@@ -243,12 +243,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
 
         public static byte[] DataTimeToDoubleWord(DateTime dateTime)
         {
-            return ScatsUtils.UintToDoubleWordBytes((uint)(dateTime.Day |
-                                                         (dateTime.Month << 5) |
-                                                         ((dateTime.Year - 1970) << 9) |
-                                                         (dateTime.Second << 16) |
-                                                         (dateTime.Minute << 21) |
-                                                         (dateTime.Hour << 27)));
+            return ScatsUtils.UintToDoubleWordBytes((uint)((dateTime.Day << 16) |
+                                                         (dateTime.Month << 21) |
+                                                         ((dateTime.Year - 1970) << 25) |
+                                                         (dateTime.Second / 2) |
+                                                         (dateTime.Minute << 5) |
+                                                         (dateTime.Hour << 11)));
         }
 
         public static byte[] TimeStampToWordBytes(this DateTime timeStamp, bool extendedTagDataIncluded)
@@ -378,9 +378,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             string result = "";
             for (int i = position; i < position + 4; i++)
             {
-                // Stops at the first zero byte, so a zero octet truncates the text. The position
+                // A zero first octet gives an empty text; other zero octets are kept. The position
                 // still advances 4.
-                if (message[i] == 0)
+                if (message[position] == 0)
                 {
                     break;
                 }
@@ -480,7 +480,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
 
         public static bool ScatsVersionSupported(ScatsMessage message, string scatsVersion)
         {
-            return scatsVersion.CompareTo(message.MinScatsVersionSuppported) >= 0;
+            return new Version(scatsVersion).CompareTo(new Version(message.MinScatsVersionSuppported)) >= 0;
         }
 
         public static string GetSiteExternalId(int siteId)

@@ -94,10 +94,18 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
                     }
                     catch (Exception ex)
                     {
-                        // An exception here does not advance start, so the loop retries the same
-                        // bytes.
+                        // An exception here stops parsing and the bytes from here on are
+                        // discarded, like an unknown type.
                         Logger.Warn($"Tcp message not valid: {ex.Message}\nbufferData: {BitConverter.ToString(data, start)}", ex);
+                        break;
                     }
+                }
+
+                // One or two bytes of the next frame's header are kept for the next read.
+                if (remLen > start && remLen <= start + 2)
+                {
+                    remainder = new byte[remLen - start];
+                    Array.Copy(data, start, remainder, 0, remLen - start);
                 }
             }
             catch (Exception ex)

@@ -12,6 +12,7 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
         Current,
         VehicleVolume,
         TrafficSignalControllerGroupState,
+        TrafficSignalControllerState,
     }
 
     public enum MeasurementDataType

@@ -2,10 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Braroro.Elvovia.TC.Libs.DataModels;
+using Braroro.Elvovia.TC.Libs.Messaging;
+using Braroro.Elvovia.TC.Libs.StatusMap;
+using Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents;
+using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel;
+using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -131,7 +137,75 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
         }
 
         /// <summary>
-        /// _sys.lx downloaded whole; a failed Omnia database (unusable connection string) is logged and the alignment goes on.
+        /// Keeps what an agent sends; refuses the first add request when told to.
+        /// </summary>
+        private sealed class Broker : IMessageBroker
+        {
+            public readonly List<Request> Sent = new List<Request>();
+
+            public bool RefuseAdd { get; set; }
+
+            public event EventHandler<MessageEventArgs> MessageReceived { add { } remove { } }
+
+            public void Connect()
+            {
+            }
+
+            public void Subscribe(IEnumerable<string> queues)
+            {
+            }
+
+            public void Send(string topic, object message)
+            {
+                var request = (Request)message;
+                if (request.Type == RequestType.add && this.RefuseAdd)
+                {
+                    this.RefuseAdd = false;
+                    throw new InvalidOperationException("broker down");
+                }
+                this.Sent.Add(request);
+            }
+        }
+
+        /// <summary>
+        /// Group 9, gone from the graphics, is deleted for its own site only; group 2's refused add is sent with the next response.
+        /// </summary>
+        [Fact]
+        public void AgentDeletesForItsOwnSiteOnlyAndAddsAgainWhatTheBrokerRefused()
+        {
+            Asset Group(int number) => new Asset
+            {
+                Uid = "sg-403-" + number, ExternalId = "signalgroup-vehicle-403-" + number, SystemUid = "scats", Type = AssetType.SignalGroup,
+                Parameters = new List<AssetParameter> { new AssetParameter("ProgressId", number) },
+            };
+            var assets = new[] { Site(403), Group(1), Group(9) };
+            assets[1].AddAssociatedAsset("TrafficLightController", "uid-403");
+            assets[2].AddAssociatedAsset("TrafficLightController", "uid-403");
+            using (var peer = new ScatsPeer())
+            using (var host = new ServiceHost(peer, assets, new Dictionary<string, string> { ["ScatsAdapter:DeleteAnagraphic"] = "true" }))
+            {
+                var broker = new Broker { RefuseAdd = true };
+                var agent = new SignalGroupAgent(broker, host.Factory.Resolve<IStatusMap>(), host.Factory.Resolve<IScatsAdapterConfig>());
+                void Send(int site)
+                {
+                    var response = new SiteGraphicsResponse();
+                    response.MergeFrom(Graphics(site, new[] { (byte)'3' }.Concat(SignalGroup(1, SignalGroupDirectionType.Through)).Concat(SignalGroup(2, SignalGroupDirectionType.Through)).ToArray()), "6.9.3");
+                    agent.Send(response);
+                }
+                string Sent(int index) => $"{broker.Sent[index].Type} " + string.Join(",", ((AssetCollection)broker.Sent[index].Content).Items.Select(a => a.ExternalId));
+
+                Send(403);
+                Send(404);
+                Assert.Equal("delete signalgroup-vehicle-403-9", Sent(0));
+                Assert.Single(broker.Sent);
+                Send(403);
+                Assert.Equal("add signalgroup-vehicle-403-2", Sent(2));
+            }
+        }
+
+        /// <summary>
+        /// _sys.lx downloaded whole; a failed Omnia database (a server that cannot be reached) is logged, its connection
+        /// dropped, and the alignment goes on.
         /// </summary>
         [Fact]
         public void SysLxIsDownloadedAndAlignCommandRunsAgainAfterTheDatabaseFails()
@@ -141,7 +215,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
             var settings = new Dictionary<string, string>(Alignment)
             {
                 ["ScatsAdapter:AlignActionLists"] = "true",
-                ["Database:Connections:0:Password"] = "om;nia",
+                ["Database:Connections:0:Server"] = "np:nothing",
             };
             using (var peer = new ScatsPeer())
             using (var host = new ServiceHost(peer, null, settings))
@@ -151,7 +225,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
                 Answer(peer, 1, new[] { "RegNo", "RegName" }, new[] { "7", "R7" });
                 Answer(peer, 2, new[] { "intno", "ssno", "Descrip", "Type" }, new[] { "405", "1", "West", "8" });
 
-                var content = "INT=405\r\nS#=1\r\nSS=1\r\n";
+                var content = "INT=405\r\nS#=1\r\nSS=1\r\nFCL=60,90\r\n";
                 var open = peer.WaitFor(MessageType.File);
                 Assert.Equal("R7_sys.lx", Encoding.ASCII.GetString(open, 18, open.Length - 18));
                 peer.Send(FileReply(0, 'O', 0, new byte[0], (uint)content.Length));
@@ -162,6 +236,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
                 peer.Send(FileReply(1, 'R', 0x80, new byte[0]));
                 Assert.Equal((byte)'C', peer.WaitFor(MessageType.File, 4)[4]);
                 Assert.Equal(content, File.ReadAllText(path));
+
+                peer.WaitFor(MessageType.DatabaseQuery, 3, 10000);
+                Assert.Null(typeof(ScatsAdapter).GetField("dbOmnia", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Adapter));
 
                 Answer(peer, 3, new[] { "Region", "ActionKey", "Commands" }, new[] { "R7", "1:", "Morning" }, new[] { "R7", "1:1", "I=405!CL=90!A=50!B=0" });
                 var end = DateTime.Now.AddSeconds(10);

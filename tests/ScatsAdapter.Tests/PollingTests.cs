@@ -34,7 +34,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 
                 peer.Send(Frames.DateTime(DateTime.Now));
                 peer.WaitFor(MessageType.UserLogOn);
-                Assert.Equal(new byte[] { 0, 1, 0x05 }, peer.WaitFor(MessageType.SubsystemStatus).Skip(3));
+                Assert.Equal(new byte[] { 0, 1, 0x04 }, peer.WaitFor(MessageType.SubsystemStatus).Skip(3));
                 Assert.Equal(new byte[] { 0x03, 0xC1, 0x37 }, peer.WaitFor(MessageType.SiteStatus).Skip(3));
 
                 peer.Send(Frames.Frame(MessageType.UserLogOn, 0, 1, 1, 0xfe));

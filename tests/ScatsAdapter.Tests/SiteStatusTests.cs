@@ -107,6 +107,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
                 ["ScatsAdapter:SendToOmniaServer"] = "true",
                 ["OmniaRestConfig:BaseAddress"] = $"http://127.0.0.1:{port}/",
                 ["ScatsAdapter:ControllerAlarmsApi"] = "api/test/diagnostic",
+                ["ScatsAdapter:ControllerAlarmsApiToken"] = "t-1",
             };
             using (http)
             using (var peer = new ScatsPeer())
@@ -122,8 +123,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
                     peer.Send(TwoSites(words[i]));
                     peer.WaitUntil(() => { lock (posts) { return posts.Count == 2 * (i + 1); } }, $"posts for packet {i + 1} expected");
                     var site201 = posts[2 * i].Body;
-                    Assert.Equal("POST /api/test/diagnostic?token=123&guid=uid-201", posts[2 * i].Url);
-                    Assert.Equal("POST /api/test/diagnostic?token=123&guid=uid-202", posts[2 * i + 1].Url);
+                    Assert.Equal("POST /api/test/diagnostic?token=t-1&guid=uid-201", posts[2 * i].Url);
+                    Assert.Equal("POST /api/test/diagnostic?token=t-1&guid=uid-202", posts[2 * i + 1].Url);
                     Assert.Equal(alarms[i], string.Join(",", site201["Alarms"].Select(a => (string)a["Code"])));
                     Assert.Empty(posts[2 * i + 1].Body["Alarms"]);
                     var status = site201["StatusParameters"].ToDictionary(p => (string)p["Key"], p => (string)p["Value"]);
@@ -132,6 +133,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
                 }
                 http.Stop();
             }
+        }
+
+        [Fact]
+        public void AlarmParameterWithoutValueGoesToOmniaWithoutValue()
+        {
+            var alarm = new Alarm { Code = "PF", AssociatedAsset = "uid-201", Parameters = { new Parameter("DETECTOR", null) } };
+            object status = new Omnia.DiagnosticStatusParser().Parse(new DiagnosticStatus { AssociatedAsset = "uid-201" }, new AlarmCollection { Items = { alarm } });
+
+            var parameter = JObject.FromObject(status)["Alarms"].Single()["AlarmParameters"].Single();
+            Assert.Equal(("DETECTOR", JTokenType.Null), ((string)parameter["Key"], parameter["Value"].Type));
         }
 
         /// <summary>Phase B with elapsed time, green mask, nominal 90 s / required 80 s; packet at 1790 s after 1800 s is stale.</summary>
@@ -165,6 +176,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
                 Assert.Equal(new[] { 2.0, 0, 90, 80 }, new[] { SampleType.CurrentPhase, SampleType.TimeInPhase, SampleType.NominalCycleLength, SampleType.RequiredCycleLength }
                     .Select(t => Value(first, "uid-203", t)));
                 Assert.All(first.Items, m => Assert.Equal(30, m.MeasurementTime.Minute));
+                Assert.Equal(MeasurementType.TrafficSignalControllerState, first.Items.Single(m => m.AssociatedAsset == "uid-203").Type);
 
                 peer.Send(Packet(1790, 1, 0x2));
                 peer.Send(Packet(1800, 5, 0x2));
