@@ -77,17 +77,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
         public static string SequenceNumberValidation(ushort sequenceNumber)
         {
-            return RangeValuesValidation(sequenceNumber, 0, 255, "sequence Number");
+            return RangeValuesValidation(sequenceNumber, 0, ScatsConstants.MaxSequenceNumber, "sequence Number");
         }
 
         public static string UserIdValidation(ushort userId)
         {
-            return RangeValuesValidation(userId, 1, 200, "user Id");
+            return RangeValuesValidation(userId, 1, ScatsConstants.MaxUserId, "user Id");
         }
 
         public static string WorkstationIdValidation(ushort workstationId)
         {
-            return RangeValuesValidation(workstationId, 0, 100, "workstation id");
+            return RangeValuesValidation(workstationId, 0, ScatsConstants.MaxWorkstationId, "workstation id");
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         /// </summary>
         public static string SiteIdValidation(int siteId, bool checkNotZeroValue)
         {
-            return RangeValuesValidation(siteId, checkNotZeroValue ? 1 : 0, 64999, "site id");
+            return RangeValuesValidation(siteId, checkNotZeroValue ? 1 : 0, ScatsConstants.MaxSiteId, "site id");
         }
 
         public static string RegionNameValidation(string regionName, bool checkNotNullOrEmpty)
@@ -111,14 +111,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
             // The byte length check covers non-ASCII characters, which become single '?' bytes in
             // ASCII encoding. A null name with checkNotNullOrEmpty false makes GetBytes throw.
-            return Encoding.ASCII.GetBytes(regionName).Length <= 6
-                ? MaxLengthValidation(regionName, 6, "region name")
+            return Encoding.ASCII.GetBytes(regionName).Length <= ScatsConstants.MaxRegionNameLength
+                ? MaxLengthValidation(regionName, ScatsConstants.MaxRegionNameLength, "region name")
                 : "region name is too long (max 6 ascii characters)";
         }
 
         public static string SubsystemNumberValidation(ushort subsystemNumber, bool checkNotZeroValue)
         {
-            return RangeValuesValidation(subsystemNumber, checkNotZeroValue ? 1 : 0, 250, "subsystem number");
+            return RangeValuesValidation(subsystemNumber, checkNotZeroValue ? 1 : 0, ScatsConstants.MaxSubsystemNumber, "subsystem number");
         }
         #endregion Validators
     }
