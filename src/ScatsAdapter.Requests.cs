@@ -327,9 +327,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             try
             {
                 // handle "StopSiteSignalFeedback" events
-                var bySiteFeedback = commands.Where(x => x.Type == CommandType.StopSiteSignalFeedback).Select(x => x.AssociatedAsset);
+                var stopAssetUids = commands.Where(x => x.Type == CommandType.StopSiteSignalFeedback).Select(x => x.AssociatedAsset);
 
-                foreach (string assetUid in bySiteFeedback)
+                foreach (string assetUid in stopAssetUids)
                 {
                     if (assetUid == null)
                     {
@@ -362,9 +362,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     }
                 }
                 // handle "SiteSignalFeedback" events
-                var byType = commands.Where(x => x.Type == CommandType.SiteSignalFeedback).Select(x => x.AssociatedAsset);
+                var startAssetUids = commands.Where(x => x.Type == CommandType.SiteSignalFeedback).Select(x => x.AssociatedAsset);
 
-                foreach (string assetUid in byType)
+                foreach (string assetUid in startAssetUids)
                 {
                     if (assetUid == null)
                     {

@@ -748,8 +748,8 @@ else
                     // The sleep loop also exits if the clock moves back before the previous
                     // boundary, or forward past the next one. A manual clock change or a DST shift
                     // therefore ends the wait at once rather than waiting too long.
-                    DateTime tivi = tNextAlign.AddSeconds(-config.ResendControllersAnagraphicInterval);
-                    while (tivi < DateTime.Now && DateTime.Now < tNextAlign && !token.IsCancellationRequested)
+                    DateTime tPrevAlign = tNextAlign.AddSeconds(-config.ResendControllersAnagraphicInterval);
+                    while (tPrevAlign < DateTime.Now && DateTime.Now < tNextAlign && !token.IsCancellationRequested)
                     {
                         Thread.Sleep(1000);
                     }

@@ -102,10 +102,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         {
             if (checkNotNullOrEmpty)
             {
-                var ascii = NotNullOrEmptyValidation(regionName, "region name");
-                if (ascii != null)
+                var error = NotNullOrEmptyValidation(regionName, "region name");
+                if (error != null)
                 {
-                    return ascii;
+                    return error;
                 }
             }
 

@@ -196,7 +196,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
         /// </summary>
         private bool CheckDetector(int detNumber, Asset stationAsset, Asset siteAsset, Dictionary<string, int> sendAssets)
         {
-            bool addit = false;
+            bool known = false;
             bool fixAssoc = false;
             string detNumStr = ScatsUtils.GetDetectorExternalId(siteAsset.Id, detNumber);
 
@@ -205,7 +205,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                 if (detector.ExternalId == detNumStr)
                 {
                     //Check/Fix Associations!
-                    addit = true;
+                    known = true;
                     // Removing while enumerating is only valid because the loop breaks right
                     // after; without the break the next iteration throws.
                     _omniaAssets.Remove(detector);
@@ -232,12 +232,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                     break;
                 }
             }
-            if (!addit)
+            if (!known)
             {
                 //check if it was already sent in this cycle
                 if (sendAssets.ContainsKey(detNumStr))
                 {
-                    addit = true;
+                    known = true;
                 }
                 else
                 {
@@ -269,7 +269,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                     _newAssets.Add(asset);
                 }
             }
-            return addit;
+            return known;
         }
     }
 }
