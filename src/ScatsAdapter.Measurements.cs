@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 Period = response.CountType == DetectorCountType.MinuteCounts15 ? 15 * 60 : 5 * 60,
                                 SampleTime = response.DateTime.ToUniversalTime().RoundToPeriod(response.CountType == DetectorCountType.MinuteCounts15 ? 15 * 60 : 5 * 60),
                                 Accuracy = 100,
-                                Value = (int)detector.Count,
+                                Value = detector.Count,
                                 Type = new SampleTypeInfo()
                                 {
                                     Type = SampleType.Volume,
@@ -298,7 +298,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                         },
                                         SampleTime = sgdTimestamp,
                                         Accuracy = 100,
-                                        Value = (int)sgd.PhaseData.ElapsedPhaseTime-1,
+                                        Value = sgd.PhaseData.ElapsedPhaseTime-1,
                                         Type = new SampleTypeInfo()
                                         {
                                             Type = SampleType.TimeInPhase,
@@ -320,7 +320,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                         },
                                         SampleTime = sgdTimestamp,
                                         Accuracy = 100,
-                                        Value = (int)sgd.NominalCycleLength,
+                                        Value = sgd.NominalCycleLength,
                                         Type = new SampleTypeInfo()
                                         {
                                             Type = SampleType.NominalCycleLength
@@ -341,7 +341,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                         },
                                         SampleTime = sgdTimestamp,
                                         Accuracy = 100,
-                                        Value = (int)sgd.RequiredCycleLength,
+                                        Value = sgd.RequiredCycleLength,
                                         Type = new SampleTypeInfo()
                                         {
                                             Type = SampleType.RequiredCycleLength

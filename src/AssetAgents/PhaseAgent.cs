@@ -89,7 +89,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 			asset.AddAssociatedAsset("TrafficLightController", siteAsset.Uid);
 
 			assets.Add(asset);
-			sendAssets.Add(externalId, (int)response.SiteId);
+			sendAssets.Add(externalId, response.SiteId);
 		}
 	}
 }

@@ -111,7 +111,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 			asset.AddAssociatedAsset("TrafficLightController", siteAsset.Uid);
 
 			assets.Add(asset);
-			sendAssets.Add(externalId, (int)siteGraphicsResponse.SiteId);
+			sendAssets.Add(externalId, siteGraphicsResponse.SiteId);
 		}
 	}
 }

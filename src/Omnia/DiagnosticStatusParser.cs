@@ -53,16 +53,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Omnia
             // Parse planProgressId
             if (planProgressIdParameter != null)
             {
-                var progressId = (int)planProgressIdParameter.Value;
-                diagnosticStatus.StatusParameters.Add(new { Key = "PLAN_PROGRESSID", Value = progressId });
+                diagnosticStatus.StatusParameters.Add(new { Key = "PLAN_PROGRESSID", Value = (int)planProgressIdParameter.Value });
             }
 
             // Parse offsetPlan
             if (offsetPlanParameter != null)
             {
-                var offsetPlan = (int)offsetPlanParameter.Value;
-
-                diagnosticStatus.StatusParameters.Add(new { Key = "OFFSET_PLAN_NUMBER", Value = offsetPlan });
+                diagnosticStatus.StatusParameters.Add(new { Key = "OFFSET_PLAN_NUMBER", Value = (int)offsetPlanParameter.Value });
             }
 
             // Parse splitPlan
