@@ -46,13 +46,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 pd.siteId, progrId);
             try
             {
-                int cl = 0;
+                int startPerc = 0;
                 for (int i = 0; i < pd.stageOrder.Count; i++)
                 {
                     // Start is the cumulative percentage of the cycle length, rounded to the
                     // nearest unit. With a cycle of 90 and 35% already used, the start is
                     // (35*90+50)/100 = 32.
-                    pd.stageStarts[pd.stageOrder[i]] = (cl * pd.cl + 50) / 100;
+                    pd.stageStarts[pd.stageOrder[i]] = (startPerc * pd.cl + 50) / 100;
                     // A zero percentage marks the stage that takes the remainder. It gets 100
                     // minus the total so far, and the total is forced to 100 so the check below
                     // passes.
@@ -61,7 +61,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         pd.stagePerc[i] = 100 - pd.perc;
                         pd.perc = 100;
                     }
-                    cl += pd.stagePerc[i];
+                    startPerc += pd.stagePerc[i];
                 }
                 // Without a zero-percentage stage, perc must already equal 100 or the row is not
                 // written.
