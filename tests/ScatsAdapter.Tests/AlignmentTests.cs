@@ -18,7 +18,7 @@ using Xunit;
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 {
     /// <summary>
-    /// J11 asset alignment and J12 cycle plans / action lists (the SQL Server parts cannot run here).
+    /// Asset alignment and cycle plans / action lists (the SQL Server parts cannot run here).
     /// </summary>
     public class AlignmentTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 {
     /// <summary>
-    /// J15: requests encode their frame and responses decode one, for messages the service sends
+    /// Requests encode their frame and responses decode one, for messages the service sends
     /// or reads and for ones it does not.
     /// </summary>
     public class CodecTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 {
     /// <summary>
-    /// J8 operator commands, J9 site monitoring and fast signal feedback, J10 emergency, and the refusals.
+    /// Operator commands, site monitoring and fast signal feedback, emergency, and the refusals.
     /// </summary>
     public class CommandTests
     {

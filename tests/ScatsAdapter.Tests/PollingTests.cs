@@ -9,7 +9,7 @@ using Xunit;
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 {
     /// <summary>
-    /// J3 date/time and periodic site status requests, J4 watchdog, J7 detector counts.
+    /// Date/time and periodic site status requests, watchdog, detector counts.
     /// </summary>
     public class PollingTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 {
     /// <summary>
-    /// J1 start, J2 licence validation and logon, J14 other replies.
+    /// Start, licence validation and logon, other replies.
     /// </summary>
     public class ServiceTests
     {

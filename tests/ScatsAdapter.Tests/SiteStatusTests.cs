@@ -13,7 +13,7 @@ using Xunit;
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tests
 {
     /// <summary>
-    /// J5 site status → diagnostics and alarms (broker and Omnia), J6 signal feedback, J13 subsystem plan.
+    /// Site status → diagnostics and alarms (broker and Omnia), signal feedback, subsystem plan.
     /// </summary>
     public class SiteStatusTests
     {
