@@ -31,15 +31,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
         public static int GetId(string dbfield)
         {
             // Expects the form "id:" with nothing after the colon; for example "12:" gives 12.
-            string[] arr = dbfield.Split(':');
-            if (arr.Length != 2)
+            string[] parts = dbfield.Split(':');
+            if (parts.Length != 2)
             {
                 // return error value
                 return -1;
             }
 
             // Any text after the colon is treated as an error, so "12:3" gives -1.
-            if (arr[1] != string.Empty)
+            if (parts[1] != string.Empty)
             {
                 // return error value
                 return -1;
@@ -47,7 +47,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
 
             // A non-numeric id leaves the result at 0 rather than -1, so 0 also means the parse
             // failed.
-            int.TryParse(arr[0], out int id);
+            int.TryParse(parts[0], out int id);
             return id;
         }
     }
