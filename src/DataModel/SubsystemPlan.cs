@@ -58,13 +58,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
           bool removeAction)
         {
             SubsystemPlanActionType subsystemPlanActionType = plan == null ? (removeAction ? SubsystemPlanActionType.RemoveSubsystemPlanLock : SubsystemPlanActionType.ActiveSubsystemPlan) : plan.ActionType;
-            SubsystemPlan subsystemPlan = plan;
             if (plan == null)
             {
-                subsystemPlan = new SubsystemPlan();
-                plan = subsystemPlan;
+                plan = new SubsystemPlan();
             }
-            subsystemPlan.ActionType = subsystemPlanActionType;
+            plan.ActionType = subsystemPlanActionType;
             return plan;
         }
     }
