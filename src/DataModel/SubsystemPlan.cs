@@ -22,7 +22,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.DataModel
         /// <summary>
         /// Builds a new array on each read, so changing it does not affect later reads.
         /// </summary>
-        public static LocksAndTrimsType[] ValidTypes => new LocksAndTrimsType[3] { LocksAndTrimsType.SUBSYSTEM_PLAN, LocksAndTrimsType.SUBSYSTEM_PLAN_LOCK_DURATION, LocksAndTrimsType.PERMANENT_SUBSYSTEM_PLAN_LOCK };
+        public static LocksAndTrimsType[] ValidTypes => new[] { LocksAndTrimsType.SUBSYSTEM_PLAN, LocksAndTrimsType.SUBSYSTEM_PLAN_LOCK_DURATION, LocksAndTrimsType.PERMANENT_SUBSYSTEM_PLAN_LOCK };
 
         /// <summary>
         /// Returns false for types this class does not handle; a value of the wrong boxed type
