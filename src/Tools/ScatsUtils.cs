@@ -45,7 +45,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
         {
             // A message longer than its declared length still passes; only a shorter one fails.
             // Any index error is reported as invalid.
-            if (message == null || message.Length < 3) //min message length (2 bytes length (ushort) + 1 byte type)
+            if (message == null || message.Length < ScatsConstants.MessageHeaderLength) //min message length (2 bytes length (ushort) + 1 byte type)
             {
                 return false;
             }

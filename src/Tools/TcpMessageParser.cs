@@ -60,7 +60,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
                     var messageSize = ScatsUtils.GetMessageDataLength(data, start);
                     // A zero or oversized length throws to the outer catch, which logs it; the
                     // unread bytes are dropped, not kept as remainder.
-                    if (messageSize == 0 || messageSize > 1395)
+                    if (messageSize == 0 || messageSize > ScatsConstants.MaxMessageDataLength)
                     {
                         throw new FormatException($"Received msg, invalid length: {messageSize}");
                     }
