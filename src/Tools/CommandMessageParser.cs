@@ -63,9 +63,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
 
                 // ACTION is matched case-insensitively, unlike ACTIVE, which must match exactly.
                 var actions = command.Parameters.Where(x => x.Key.ToUpper() == "ACTION").Select(x => (int)x.Value);
-                foreach (var p in actions)
+                foreach (var action in actions)
                 {
-                    actionListRequest.ActionListNumber.Add((ushort)p);
+                    actionListRequest.ActionListNumber.Add((ushort)action);
                 }
 
                 // Indexing [0] throws when there is no ACTION parameter, so the catch returns

@@ -22,10 +22,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
 
         public static byte[] GetMessageBytes(MessageType type, byte[] messageBody = null)
         {
-            const int messageSizeBytes = 1;
+            const int messageTypeBytes = 1;
             // A 4-byte body gives length 5 and a 7-byte message. A null or empty body gives length
             // 1.
-            ushort lenght = (ushort)(messageSizeBytes + (messageBody != null? messageBody.Length: 0));
+            ushort lenght = (ushort)(messageTypeBytes + (messageBody != null? messageBody.Length: 0));
             List<byte> bytes = new List<byte>();
             bytes.AddRange(UshortToWordBytes(lenght));
             bytes.Add((byte)type);
@@ -69,9 +69,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
 
         public static ushort ByteToUshort(this byte[] message, int position, out int positionToIncrement)
         {
-            ushort tmp = message[position];
+            ushort result = message[position];
             positionToIncrement = position + 1;
-            return tmp;
+            return result;
         }
 
         public static ushort WordBytesToUshort(this byte[] message, int position)
@@ -160,8 +160,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
         {
             // The timestamp is seconds since the start of the current hour, so only the hour
             // boundary is ambiguous.
-            DateTime dateOnly = new DateTime(dateNow.Year, dateNow.Month, dateNow.Day, dateNow.Hour, 0, 0, dateNow.Kind);
-            DateTime responseTime = dateOnly.AddSeconds(responseTimestamp);
+            DateTime hourStart = new DateTime(dateNow.Year, dateNow.Month, dateNow.Day, dateNow.Hour, 0, 0, dateNow.Kind);
+            DateTime responseTime = hourStart.AddSeconds(responseTimestamp);
 
             //fix 1
             if (responseTimestamp > 3000 && dateNow.Minute < 10)
@@ -400,13 +400,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return bytes;
         }
 
-        public static byte[] ListUshortToBytes(List<ushort> list)
+        public static byte[] ListUshortToBytes(List<ushort> values)
         {
             List<byte> bytes = new List<byte>();
-            foreach (ushort item in list)
+            foreach (ushort value in values)
             {
                 // Only the low byte of each value is kept; values above 255 lose their high bits.
-                bytes.Add((byte)item);
+                bytes.Add((byte)value);
             }
             return bytes.ToArray();
         }
@@ -493,9 +493,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             return $"trafficdetector-{siteId}-{detectorNumber}";
         }
 
-        public static string GetPhaseExternalId(int siteId, Phase p)
+        public static string GetPhaseExternalId(int siteId, Phase phase)
         {
-            return $"stage-{siteId}-{(int)p}";
+            return $"stage-{siteId}-{(int)phase}";
         }
 
         public static ushort GetSiteIdFromExternalId(string siteExternalId)
