@@ -236,9 +236,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             int hours = (secondHalf >> 11) & 31;
 
             positionToIncrement = position + 4;
-            DateTime dateTime = new DateTime(year, month, day, hours, minutes, second, kind);
-
-            return dateTime;
+            return new DateTime(year, month, day, hours, minutes, second, kind);
         }
 
         public static byte[] DataTimeToDoubleWord(DateTime dateTime)
@@ -269,8 +267,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             // made. The result has unspecified Kind.
             DateTime now = Clock.Now;
 
-            DateTime dateTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, minutes, seconds);
-            return dateTime;
+            return new DateTime(now.Year, now.Month, now.Day, now.Hour, minutes, seconds);
         }
 
         public static void SetBytesInMessage(byte[] message, byte[] changes, int position)
