@@ -163,7 +163,6 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
             DateTime hourStart = new DateTime(dateNow.Year, dateNow.Month, dateNow.Day, dateNow.Hour, 0, 0, dateNow.Kind);
             DateTime responseTime = hourStart.AddSeconds(responseTimestamp);
 
-            //fix 1
             if (responseTimestamp > 3000 && dateNow.Minute < 10)
             {
                 // A late-hour stamp seen early in the hour belongs to the previous hour. At 10:05
@@ -173,7 +172,6 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Tools
                     $"SCATS host time: {dateNow.ToString("HH:mm:ss")}, " +
                     $"response hour fixed: {responseTime}");
             }
-            //fix 2
             else if (responseTimestamp < 600 && dateNow.Minute >= 50)
             {
                 // An early-hour stamp seen late in the hour belongs to the next hour. At 10:55 a
