@@ -39,23 +39,23 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         /// <summary>
         /// Pairs are applied in order, and for phase, duration and flags a later pair overwrites an
         /// earlier one. Alternate phases and no-skip only OR bits into AlternateDwellPhases, so
-        /// they add up and are never cleared. An item2 of the wrong type throws on its cast.
+        /// they add up and are never cleared. A value of the wrong type throws on its cast.
         /// </summary>
         public void SetParameters(Tuple<DwellType, object>[] values)
         {
             var active = true;
-            foreach ((var item1, var item2) in values)
+            foreach ((var key, var value) in values)
             {
-                switch (item1)
+                switch (key)
                 {
                     case DwellType.PREFERRED_DWELL_PHASE:
                         // The name is upper-cased before parsing, so its case does not matter.
                         // Names that are not in Phase throw.
-                        PreferredDwellPhase = Enum.Parse<Phase>(((string)item2).ToUpper());
+                        PreferredDwellPhase = Enum.Parse<Phase>(((string)value).ToUpper());
                         break;
 
                     case DwellType.ALTERNATE_DWELL_PHASE:
-                        var dwellPhasesBytes = Encoding.ASCII.GetBytes((string)item2);
+                        var dwellPhasesBytes = Encoding.ASCII.GetBytes((string)value);
                         foreach (var dwellPhaseByte in dwellPhasesBytes)
                         {
                             // Letters A to G map to bits 0 to 6, and other characters are ignored,
@@ -69,7 +69,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                         break;
 
                     case DwellType.NO_SKIP:
-                        if ((bool)item2)
+                        if ((bool)value)
                         {
                             // False leaves the byte unchanged and does not clear bit 7.
                             AlternateDwellPhases |= 0b_1000_0000;
@@ -77,16 +77,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                         break;
 
                     case DwellType.DWELL_DURATION:
-                        DwellDuration = (int)item2;                        
+                        DwellDuration = (int)value;                        
     
                         break;
 
                     case DwellType.PERMANENT_DWELL_DURATION:
-                        PermanentDwellDuration = (bool)item2;
+                        PermanentDwellDuration = (bool)value;
                         break;
 
                     case DwellType.ACTIVE:
-                        active = (bool)item2;
+                        active = (bool)value;
                         break;
                 }
             }
