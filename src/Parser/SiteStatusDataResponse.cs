@@ -83,15 +83,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 // id.
                 if (this.config.LogSite == -1 || this.config.LogSite == siteData.SiteId)
                 {
-                    string log = "";
+                    string phaseLog = "";
                     // PhaseStatus is only filled when flag bit 2 is set, so this loop depends on
                     // the data model giving it a default value otherwise.
                     foreach (var ps in siteData.PhaseStatus)
                     {
-                        if (ps.Value == true) { log += " " + ps.Key.ToString(); }
+                        if (ps.Value == true) { phaseLog += " " + ps.Key.ToString(); }
                     }
 
-                    string log2 = "";
+                    string alarmLog = "";
                     // AlarmDetails exists only when status bit 0x0100 announced an alarm word,
                     // hence the null-conditional chain.
                     if (siteData.SiteStatus?.AlarmDetails?.AlarmFlags != null)
@@ -100,10 +100,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                         {
                             if (alarm.Value == true)
                             {
-                                if (log2 == "") { log2 = ", alarms: "; }
-                                else { log2 += ", "; }
+                                if (alarmLog == "") { alarmLog = ", alarms: "; }
+                                else { alarmLog += ", "; }
 
-                                log2 += alarm.Key.ToString();
+                                alarmLog += alarm.Key.ToString();
                             }
                         }
                     }
@@ -111,7 +111,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     Logger.Info($"SiteStatus data for Site {siteData.SiteId}, " +
                         $"PlannedLampStatus {siteData.SiteStatus?.PlannedLampStatus}, flags {flags.ToString("X2")}, " +
                         $"cycle nom {siteData.NominalCycleLength} req {siteData.RequiredCycleLength}, " +
-                        $"dwell {siteData.SiteStatus?.Dwell} - {log}{log2}");
+                        $"dwell {siteData.SiteStatus?.Dwell} - {phaseLog}{alarmLog}");
                 }
 
                 this.SiteStatusDataList.Add(siteData);
@@ -157,11 +157,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             siteData.Subsystem.SubsystemNumber = ScatsUtils.ByteToUshort(response, iRes, out iRes);
 
-            UInt16 congHelper = ScatsUtils.ByteToUshort(response, iRes, out iRes);
+            UInt16 congestionByte = ScatsUtils.ByteToUshort(response, iRes, out iRes);
             // Bits 0 to 3 of the congestion byte give the index and bit 4 marks the site as
             // married.
-            siteData.Subsystem.CongestionIndex = (CongestionIndex)ScatsUtils.BitsToInt(congHelper, 0, 4);
-            siteData.Subsystem.Married = ScatsUtils.BitToBool(congHelper, 4);
+            siteData.Subsystem.CongestionIndex = (CongestionIndex)ScatsUtils.BitsToInt(congestionByte, 0, 4);
+            siteData.Subsystem.Married = ScatsUtils.BitToBool(congestionByte, 4);
 
             siteData.NominalCycleLength = ScatsUtils.WordBytesToUshort(response, iRes, out iRes);
             siteData.RequiredCycleLength = ScatsUtils.WordBytesToUshort(response, iRes, out iRes);
@@ -292,17 +292,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             if (ScatsUtils.BitmaskToBool(status, 0x0100))
             {
-                UInt32 value = ScatsUtils.DoubleWordBytesToUint(response, iRes, out iRes);
-                Logger.Debug($"parsing site alarms for {siteData.SiteId}, site alarms flags => {ScatsUtils.IntegerToBitString(value)}");
+                UInt32 alarmBits = ScatsUtils.DoubleWordBytesToUint(response, iRes, out iRes);
+                Logger.Debug($"parsing site alarms for {siteData.SiteId}, site alarms flags => {ScatsUtils.IntegerToBitString(alarmBits)}");
                 siteData.SiteStatus.AlarmDetails = new SiteAlarmDetails();
                 Boolean hasAlarmForDetector = false;
                 // Every AlarmType value gets an entry, true or false, with the enum value used as
                 // its bitmask.
-                foreach (AlarmType enumValue in (AlarmType[])Enum.GetValues(typeof(AlarmType)))
+                foreach (AlarmType alarmType in (AlarmType[])Enum.GetValues(typeof(AlarmType)))
                 {
-                    Boolean alarm = ScatsUtils.BitmaskToBool(value, (UInt32)enumValue);
-                    siteData.SiteStatus.AlarmDetails.AlarmFlags.Add(enumValue, alarm);
-                    if (enumValue == AlarmType.DA && alarm)
+                    Boolean alarm = ScatsUtils.BitmaskToBool(alarmBits, (UInt32)alarmType);
+                    siteData.SiteStatus.AlarmDetails.AlarmFlags.Add(alarmType, alarm);
+                    if (alarmType == AlarmType.DA && alarm)
                     {
                         hasAlarmForDetector = true;
                     }
@@ -310,19 +310,19 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
                 if (hasAlarmForDetector)
                 {
-                    UInt32 value2 = ScatsUtils.DoubleWordBytesToUint(response, iRes, out iRes);
-                    Logger.Debug($"parsing detector alarms for {siteData.SiteId}, detector alarms flags => {ScatsUtils.IntegerToBitString(value2)}");
+                    UInt32 detectorAlarmBits = ScatsUtils.DoubleWordBytesToUint(response, iRes, out iRes);
+                    Logger.Debug($"parsing detector alarms for {siteData.SiteId}, detector alarms flags => {ScatsUtils.IntegerToBitString(detectorAlarmBits)}");
                     siteData.SiteStatus.AlarmDetails.DetectorAlarmsDetails = new DetectorAlarms();
                     Int32 j = 0;
                     // Bits 0 to 23 are vehicle detectors numbered 1 to 24; j ends at 24 and
                     // carries on into the push button loop.
                     for (; j < 24; j++)
                     {
-                        Int32 bitmask = 1 << j;
-                        if (ScatsUtils.BitmaskToBool(value2, (UInt32)bitmask))
+                        Int32 detectorBitmask = 1 << j;
+                        if (ScatsUtils.BitmaskToBool(detectorAlarmBits, (UInt32)detectorBitmask))
                         {
-                            UInt16 num = (UInt16)(j + 1);
-                            siteData.SiteStatus.AlarmDetails.DetectorAlarmsDetails.AlarmsForVehicleDetectors.Add(num);
+                            UInt16 detectorNumber = (UInt16)(j + 1);
+                            siteData.SiteStatus.AlarmDetails.DetectorAlarmsDetails.AlarmsForVehicleDetectors.Add(detectorNumber);
                         }
                     }
 
@@ -330,11 +330,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     // matching bit.
                     for (Int32 i = 0; i < 8; i++)
                     {
-                        Int32 bitmask2 = 1 << j;
-                        if (ScatsUtils.BitmaskToBool(value2, (UInt32)bitmask2))
+                        Int32 pushButtonBitmask = 1 << j;
+                        if (ScatsUtils.BitmaskToBool(detectorAlarmBits, (UInt32)pushButtonBitmask))
                         {
-                            UInt16 num2 = (UInt16)(i + 1);
-                            siteData.SiteStatus.AlarmDetails.DetectorAlarmsDetails.AlarmsForPushButtons.Add(num2);
+                            UInt16 pushButtonNumber = (UInt16)(i + 1);
+                            siteData.SiteStatus.AlarmDetails.DetectorAlarmsDetails.AlarmsForPushButtons.Add(pushButtonNumber);
                         }
 
                         j++;
