@@ -30,14 +30,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 // Bits 0 to 2 hold the protocol version, bits 3 to 7 the controller type, and bits
                 // 8 to 15 TraffVersion. For example, 0x0512 gives 2, 2 and 5.
-                var offset21 = ScatsUtils.WordBytesToUshort(response, offset, out offset);
+                var detailsWord = ScatsUtils.WordBytesToUshort(response, offset, out offset);
                 if (ControllerDetails == null)
                 {
                     ControllerDetails = new ControllerDetails();
                 }
-                ControllerDetails.ProtocolVersion = ScatsUtils.BitsToUshort(offset21, 0, 3);
-                ControllerDetails.ControllerType = (ControllerType)ScatsUtils.BitsToUshort(offset21, 3, 5);
-                ControllerDetails.TraffVersion = ScatsUtils.BitsToUshort(offset21, 8, 8);
+                ControllerDetails.ProtocolVersion = ScatsUtils.BitsToUshort(detailsWord, 0, 3);
+                ControllerDetails.ControllerType = (ControllerType)ScatsUtils.BitsToUshort(detailsWord, 3, 5);
+                ControllerDetails.TraffVersion = ScatsUtils.BitsToUshort(detailsWord, 8, 8);
             }
         }
     }

@@ -28,18 +28,18 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             // This byte has two uses. Values 0 to 15 are the page number and mean success.
             // Anything higher is a status code.
-            var value07 = ScatsUtils.ByteToUshort(response, offset, out offset);
+            var pageOrStatus = ScatsUtils.ByteToUshort(response, offset, out offset);
 
-            if (value07 <= 15)
+            if (pageOrStatus <= 15)
             {
-                ControllerPage = value07;
+                ControllerPage = pageOrStatus;
                 Status = ControllerStatus.Success;
             }
             else
             {
                 // Every code of 144 or more is reported as status 144.
-                Status = value07 < 144 ? 
-                    (ControllerStatus)value07 : (ControllerStatus)144;
+                Status = pageOrStatus < 144 ? 
+                    (ControllerStatus)pageOrStatus : (ControllerStatus)144;
                  
             }
 

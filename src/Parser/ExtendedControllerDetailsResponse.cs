@@ -34,9 +34,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             IsLastMessage = ScatsUtils.BitToBool(controllerStatus, 6);
             var displayType = ScatsUtils.BitsToInt((int)controllerStatus, 0, 5);
             ControllerDetails = new ControllerDetails();
-            var tempByte = response[index++];
-            bool checkIfExtended = ((tempByte >> 7) == 1);
-            tempByte = (byte)(tempByte & 0x7F);
+            var lengthByte = response[index++];
+            bool checkIfExtended = ((lengthByte >> 7) == 1);
+            lengthByte = (byte)(lengthByte & 0x7F);
             if (!checkIfExtended)
             {
                 if (displayType == 0)
@@ -58,13 +58,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 if (checkIfExtended)
                 {
-                    ControllerDetails.sModuleOrRevision = System.Text.Encoding.ASCII.GetString(response, index, tempByte);
-                    index += tempByte;
+                    ControllerDetails.sModuleOrRevision = System.Text.Encoding.ASCII.GetString(response, index, lengthByte);
+                    index += lengthByte;
                 }
             }
-            tempByte = response[index++];
-            checkIfExtended = ((tempByte >> 7) == 1);
-            tempByte = (byte)(tempByte & 0x7F);
+            lengthByte = response[index++];
+            checkIfExtended = ((lengthByte >> 7) == 1);
+            lengthByte = (byte)(lengthByte & 0x7F);
             if (!checkIfExtended)
             {
                 if (displayType == 0)
@@ -78,12 +78,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             }
             else if (displayType != 0)
             {
-                ControllerDetails.sSerialNumber = System.Text.Encoding.ASCII.GetString(response, index, tempByte);
-                index += tempByte;
+                ControllerDetails.sSerialNumber = System.Text.Encoding.ASCII.GetString(response, index, lengthByte);
+                index += lengthByte;
             }
-            tempByte = response[index++];
-            checkIfExtended = ((tempByte >> 7) == 1);
-            tempByte = (byte)(tempByte & 0x7F);
+            lengthByte = response[index++];
+            checkIfExtended = ((lengthByte >> 7) == 1);
+            lengthByte = (byte)(lengthByte & 0x7F);
             if (!checkIfExtended)
             {
                 if (displayType == 0)
@@ -99,8 +99,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 if (displayType != 0)
                 {
-                    ControllerDetails.sSoftwareVersion = System.Text.Encoding.ASCII.GetString(response, index, tempByte);
-                    index += tempByte;
+                    ControllerDetails.sSoftwareVersion = System.Text.Encoding.ASCII.GetString(response, index, lengthByte);
+                    index += lengthByte;
                 }
             }
         }

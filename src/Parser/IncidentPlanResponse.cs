@@ -76,20 +76,20 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             var retVal = new IncidentPlanStatus();
             var bit = 0;
-            var i = ScatsUtils.ByteToUshort(response, iRes, out iResToIncrease); // 1 byte status in multiple bits
-            retVal.IncidentOn = ScatsUtils.BitToBool(i, bit++); 
-            if (ScatsUtils.BitToBool(i, bit++))
+            var statusBits = ScatsUtils.ByteToUshort(response, iRes, out iResToIncrease); // 1 byte status in multiple bits
+            retVal.IncidentOn = ScatsUtils.BitToBool(statusBits, bit++); 
+            if (ScatsUtils.BitToBool(statusBits, bit++))
             {
                 retVal.RegionTimeout = ScatsUtils.ByteToUshort(response, iResToIncrease, out iResToIncrease) == 1; // For some reason - 0x1 = true, not the expected return of 0x0 = true
             }
-            if (ScatsUtils.BitToBool(i, bit++))
+            if (ScatsUtils.BitToBool(statusBits, bit++))
             {
                 retVal.RegionActionDataError = ScatsUtils.ByteToUshort(response, iResToIncrease, out iResToIncrease) == 1; // For some reason - 0x1 = true, not the expected return of 0x0 = true
             }
-            retVal.RegionWait = ScatsUtils.BitToBool(i, bit++);
-            retVal.CentralManagerTimeout = ScatsUtils.BitToBool(i, bit++);
-            retVal.CentralManagerActionDataError = ScatsUtils.BitToBool(i, bit++);
-            retVal.CentralManagerWait = ScatsUtils.BitToBool(i, bit);
+            retVal.RegionWait = ScatsUtils.BitToBool(statusBits, bit++);
+            retVal.CentralManagerTimeout = ScatsUtils.BitToBool(statusBits, bit++);
+            retVal.CentralManagerActionDataError = ScatsUtils.BitToBool(statusBits, bit++);
+            retVal.CentralManagerWait = ScatsUtils.BitToBool(statusBits, bit);
             return retVal;
         }
 

@@ -240,12 +240,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             get
             {
-                int flag = 0;
-                flag |= (CycleLength == null) ? 0 : 1 << 0;
-                flag |= (SubsystemPlan == null) ? 0 : 1 << 1;
-                flag |= (LinkPlan == null) ? 0 : 1 << 2;
-                flag |= (MarriageDivorce == null) ? 0 : 1 << 3;
-                return (byte)flag;
+                int flags = 0;
+                flags |= (CycleLength == null) ? 0 : 1 << 0;
+                flags |= (SubsystemPlan == null) ? 0 : 1 << 1;
+                flags |= (LinkPlan == null) ? 0 : 1 << 2;
+                flags |= (MarriageDivorce == null) ? 0 : 1 << 3;
+                return (byte)flags;
             }
         }
 

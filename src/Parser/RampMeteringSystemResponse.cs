@@ -32,14 +32,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             // double word, a detector count byte, then one word per detector.
             while (currPosition < messageDataLength)
             {
-                var item = new StationInfos();
+                var station = new StationInfos();
                 var stationId = ScatsUtils.DoubleWordBytesToUint(response, currPosition, out currPosition);
 
                 // Station id bits: 0-2 detector category, 3-4 ramp number, 8-23 ramp controller
                 // site id.
-                item.DetectorCategory = (StationDetectorCategory)ScatsUtils.BitsToUshort(stationId, 0, 3);
-                item.RampNumber = ScatsUtils.BitsToUshort(stationId, 3, 2);
-                item.RampControllerSiteId = ScatsUtils.BitsToUshort(stationId, 8, 16);
+                station.DetectorCategory = (StationDetectorCategory)ScatsUtils.BitsToUshort(stationId, 0, 3);
+                station.RampNumber = ScatsUtils.BitsToUshort(stationId, 3, 2);
+                station.RampControllerSiteId = ScatsUtils.BitsToUshort(stationId, 8, 16);
 
                 //Station status:
                 //?For each ramp controller site contained in a loop,one or more detector results will be present.
@@ -64,7 +64,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                         detectorStatus.Count = ScatsUtils.BitsToUshort(data, 10, 15);
                     }
                 }
-                Stations.Add(item);
+                Stations.Add(station);
             }
         }
 

@@ -22,10 +22,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 // The ramp number occupies bits 3 to 8 and the site id starts at bit 9. For
                 // example, ramp 2 on site 5 gives 16 | 2560 = 2576. A ramp number of 64 or more
                 // would spill into the site id bits.
-                var message2 = (uint)ramp.RampNumber << 3;
-                message2 |= (uint)ramp.RampControllerSiteId << 9;
+                var rampId = (uint)ramp.RampNumber << 3;
+                rampId |= (uint)ramp.RampControllerSiteId << 9;
 
-                message.AddRange(ScatsUtils.UintToDoubleWordBytes(message2));
+                message.AddRange(ScatsUtils.UintToDoubleWordBytes(rampId));
                 message.AddRange(ScatsUtils.UshortToWordBytes(ramp.RedTime));
             }
 

@@ -34,16 +34,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             Data = new Dictionary<SiteGraphicsRecordType, SiteGraphicsRecord>();
             while (index < MessageDataLength)
             {
-                SiteGraphicsRecordType sgr = (SiteGraphicsRecordType)response.ByteToUshort(index, out index);
+                SiteGraphicsRecordType recordType = (SiteGraphicsRecordType)response.ByteToUshort(index, out index);
 
-                SiteGraphicsRecord sgRecord = sgr.NewRecord();
+                SiteGraphicsRecord sgRecord = recordType.NewRecord();
                 if (sgRecord != null)
                 {
                     sgRecord.MergeFrom(response, index, out index);
                 }
-                if (sgRecord != null && !Data.ContainsKey(sgr))
+                if (sgRecord != null && !Data.ContainsKey(recordType))
                 {
-                    Data.Add(sgr, sgRecord);
+                    Data.Add(recordType, sgRecord);
                 }
             }
         }

@@ -32,8 +32,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             while (index < MessageDataLength)
             {
-                int lvl = response.ByteToUshort(index, out index);    // 1 or 2 unknown/inacc sites
-                if (lvl == 1)
+                int listType = response.ByteToUshort(index, out index);    // 1 or 2 unknown/inacc sites
+                if (listType == 1)
                 {
                     ushort len = response.ByteToUshort(index, out index);
                     for (int i = 0; i < len; i++)
@@ -41,7 +41,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                         UnknownSites.Add(response.WordBytesToUshort(index, out index));
                     }
                 }
-                else if (lvl == 2)
+                else if (listType == 2)
                 {
                     ushort len = response.ByteToUshort(index, out index);
                     for (int i = 0; i < len; i++)
