@@ -26,7 +26,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             Timestamp = response.WordBytesToTimeStamp(startIndex, out startIndex);
             // Bit 15 of the timestamp word decides whether each tag carries 8 bytes of extended
             // data.
-            bool noError = response.WordBytesToUshort(CountSkippedBytes).BitToBool(15);
+            bool hasExtendedTagInfo = response.WordBytesToUshort(CountSkippedBytes).BitToBool(15);
 
             Tags = new List<SiteTag>();
             var dataLen = response.GetMessageDataLength(0);
@@ -39,7 +39,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     TagId = response.DoubleWordBytesToUint(startIndex, out startIndex)
                 };
 
-                if (noError)
+                if (hasExtendedTagInfo)
                 {
                     tag.ExtendingTagData = response.GetBytes(startIndex, 8, out startIndex);
                 }

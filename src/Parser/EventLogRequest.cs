@@ -24,30 +24,30 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
         protected override byte[] GetMessageBody()
         {
-            var response = new List<byte> { (byte)EventLogMessageType };
+            var body = new List<byte> { (byte)EventLogMessageType };
 
             if (DateTime.HasValue)
             {
-                response.AddRange(ScatsUtils.DataTimeToDoubleWord(DateTime.Value));
+                body.AddRange(ScatsUtils.DataTimeToDoubleWord(DateTime.Value));
             }
 
-            ushort request = 0;
+            ushort flags = 0;
             if (Flags.Count > 0)
             {
-                request = (ushort)EventLogRequestFlag.FlagsPresentFlag;
+                flags = (ushort)EventLogRequestFlag.FlagsPresentFlag;
                 foreach (var flag in Flags)
                 {
-                    request |= (ushort)flag;
+                    flags |= (ushort)flag;
                 }
             }
 
             if (AlarmRequest != null)
             {
-                request |= (ushort)EventLogRequestFlag.FlagsPresentFlag;
-                request |= (ushort)EventLogRequestFlag.AlarmTypeFlag;
+                flags |= (ushort)EventLogRequestFlag.FlagsPresentFlag;
+                flags |= (ushort)EventLogRequestFlag.AlarmTypeFlag;
             }
 
-            response.Add((byte)request);
+            body.Add((byte)flags);
 
             if (AlarmRequest != null)
             {
@@ -57,11 +57,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     type = (byte)AlarmRequest.AlarmTypeValue;
                 }
 
-                response.Add(type);
+                body.Add(type);
 
                 if (AlarmRequest.RequestAlarmType == EventLogRequestAlarmType.ExtendedAlarmTypeAllocatedByRta)
                 {
-                    response.AddRange(ScatsUtils.UshortToWordBytes(AlarmRequest.AlarmTypeValue));
+                    body.AddRange(ScatsUtils.UshortToWordBytes(AlarmRequest.AlarmTypeValue));
                 }
             }
 
@@ -70,9 +70,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 throw new ArgumentException("TextMessage not set");
             }
 
-            response.AddRange(ScatsUtils.StringToBytes(TextMessage, TextMessageMaxLength));
+            body.AddRange(ScatsUtils.StringToBytes(TextMessage, TextMessageMaxLength));
 
-            return response.ToArray();
+            return body.ToArray();
         }
 
         protected override string ValidationError()

@@ -14,12 +14,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
         protected override byte[] GetMessageBody()
         {
-            var response = new List<byte>();
+            var body = new List<byte>();
 
-            response.Add((byte)SequenceNumber);
-            response.AddRange(ScatsUtils.UshortToWordBytes((ushort)SiteId));
+            body.Add((byte)SequenceNumber);
+            body.AddRange(ScatsUtils.UshortToWordBytes((ushort)SiteId));
 
-            return response.ToArray();
+            return body.ToArray();
         }
 
         protected override string ValidationError()

@@ -65,27 +65,27 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 ScatsVersion = ScatsUtils.WordBytesToVersionString(response, startByte, out startByte);
                 RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, 6, startByte, out startByte);
-                var controllerStatus = ScatsUtils.ByteToUshort(response, startByte, out startByte);
-                ControlMode = (ExtendedControllerDetailsControlMode)ScatsUtils.BitsToUshort(controllerStatus, 1, 1);
-                VaxCmsLicensed = ScatsUtils.BitToBool(controllerStatus, 2);
-                DidoLicensed = ScatsUtils.BitToBool(controllerStatus, 3);
-                AnttsLicensed = ScatsUtils.BitToBool(controllerStatus, 4);
-                SimulationEnabled = ScatsUtils.BitToBool(controllerStatus, 5);
-                FixedTimePlansOnly = ScatsUtils.BitToBool(controllerStatus, 6);
-                TestRegion = ScatsUtils.BitToBool(controllerStatus, 11);
-                DongleEnabled = ScatsUtils.BitToBool(controllerStatus, 12);
-                NetworkedSitesEnabled = ScatsUtils.BitToBool(controllerStatus, 13);
-                DialUpSitesEnabled = ScatsUtils.BitToBool(controllerStatus, 14);
-                VaxCmsUsageEnabled = ScatsUtils.BitToBool(controllerStatus, 15);
+                var regionFlags = ScatsUtils.ByteToUshort(response, startByte, out startByte);
+                ControlMode = (ExtendedControllerDetailsControlMode)ScatsUtils.BitsToUshort(regionFlags, 1, 1);
+                VaxCmsLicensed = ScatsUtils.BitToBool(regionFlags, 2);
+                DidoLicensed = ScatsUtils.BitToBool(regionFlags, 3);
+                AnttsLicensed = ScatsUtils.BitToBool(regionFlags, 4);
+                SimulationEnabled = ScatsUtils.BitToBool(regionFlags, 5);
+                FixedTimePlansOnly = ScatsUtils.BitToBool(regionFlags, 6);
+                TestRegion = ScatsUtils.BitToBool(regionFlags, 11);
+                DongleEnabled = ScatsUtils.BitToBool(regionFlags, 12);
+                NetworkedSitesEnabled = ScatsUtils.BitToBool(regionFlags, 13);
+                DialUpSitesEnabled = ScatsUtils.BitToBool(regionFlags, 14);
+                VaxCmsUsageEnabled = ScatsUtils.BitToBool(regionFlags, 15);
                 IpAddress = ScatsUtils.DoubleWordBytesToIpAddress(response, startByte, out startByte);
                 GuiPortNumber = ScatsUtils.WordBytesToUshort(response, startByte, out startByte);
                 ScatsUtils.ByteToUshort(response, startByte, out startByte); // Skip 'reserved'
                 BuildNumber = ScatsUtils.ByteToUshort(response, startByte, out startByte);
                 ItsPortNumber = ScatsUtils.WordBytesToUshort(response, startByte, out startByte);
-                controllerStatus = ScatsUtils.ByteToUshort(response, startByte, out startByte);
-                UpdateType = (ExtendedRegionDetailsUpdateType)ScatsUtils.BitsToUshort(controllerStatus, 0, 1);
-                RegionConnected = ScatsUtils.BitToBool(controllerStatus, 1);
-                RegionInService = ScatsUtils.BitToBool(controllerStatus, 2);
+                regionFlags = ScatsUtils.ByteToUshort(response, startByte, out startByte);
+                UpdateType = (ExtendedRegionDetailsUpdateType)ScatsUtils.BitsToUshort(regionFlags, 0, 1);
+                RegionConnected = ScatsUtils.BitToBool(regionFlags, 1);
+                RegionInService = ScatsUtils.BitToBool(regionFlags, 2);
                 NetworkedSitesPort = ScatsUtils.WordBytesToUshort(response, startByte, out startByte);
                 var messageDataLength = ScatsUtils.GetMessageDataLength(response, 0);
 

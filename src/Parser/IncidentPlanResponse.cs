@@ -101,11 +101,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 var src = new IncidentPlanSourceActions();
                 var sepIndex = data.IndexOf(":", System.StringComparison.Ordinal);
-                var iPlanNumberPart = data.Substring(0, sepIndex);
-                src.SourceType = (iPlanNumberPart.ToLower().Contains("region")) ? SourceType.Region : SourceType.CentralManager;
+                var sourcePart = data.Substring(0, sepIndex);
+                src.SourceType = (sourcePart.ToLower().Contains("region")) ? SourceType.Region : SourceType.CentralManager;
                 if (src.SourceType == SourceType.Region)
                 {
-                    src.RegionName = iPlanNumberPart.Substring(7);
+                    src.RegionName = sourcePart.Substring(7);
                 }
 
                 data = data.Substring(sepIndex + 2); // ":" + " "
@@ -113,14 +113,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 {
                     sepIndex = data.IndexOf(":", System.StringComparison.Ordinal);
 
-                    if(!int.TryParse(data.Substring(0, sepIndex), out var iplanId))
+                    if(!int.TryParse(data.Substring(0, sepIndex), out var actionListNumber))
                     {
                         break; // Empty ActionList
                     }
 
                     var actionList = new IncidentPlanActionList
                     {
-                        ActionListNumber = iplanId
+                        ActionListNumber = actionListNumber
                     };
 
                     data = data.Substring(sepIndex + 1);
