@@ -214,8 +214,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 }
                 // Offset selection sits in bits 6 and up of the plan byte; plan numbers stay in
                 // the low 6 bits, e.g. offset 2 with plan 4 gives 0x84.
-                var offest = ((int)LinkPlan.OffsetSelection) << 6;
-                plan |= (ushort)offest;
+                var offset = ((int)LinkPlan.OffsetSelection) << 6;
+                plan |= (ushort)offset;
 
                 messageBodyList.Add((byte)plan);
                 messageBodyList.AddRange(ScatsUtils.UshortToWordBytes((ushort)duration));

@@ -18,9 +18,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         protected override byte[] GetMessageBody()
         {
             var retList = new List<byte>();
-            var begining = (int)RequestType;
-            begining |= (int) SendingDataMode; 
-            retList.Add((byte)begining);
+            var beginning = (int)RequestType;
+            beginning |= (int) SendingDataMode; 
+            retList.Add((byte)beginning);
 
             retList.AddRange(ScatsUtils.StringToBytes(RegionName, 6));
             retList.AddRange(ScatsUtils.ListUshortToBytes(Subsystems));
