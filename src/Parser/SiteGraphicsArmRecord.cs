@@ -31,8 +31,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 var arm = new ArmDetails();
                 // Numbers are sent offset by 63, so the byte 64 decodes as arm 1. The street name
                 // index carries an extra offset of 32.
-                arm.ArmNumber = response.ByteToUshort(i, out i) - 63;
-                arm.StreetNameIndex = response.ByteToUshort(i, out i) - 32 - 63;
+                arm.ArmNumber = response.ByteToUshort(i, out i) - RecordNumberOffset;
+                arm.StreetNameIndex = response.ByteToUshort(i, out i) - 32 - RecordNumberOffset;
                 arm.AngleOfArm = response.WordBytesToInt(i, out i);
                 arm.Offset = response.WordBytesToInt(i, out i);
                 arm.LaneConfiguration = response.WordBytesToInt(i, out i);

@@ -49,7 +49,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
                 if (response[iFrom] == 64) // In sample only 1
                 {
-                    detectorFeeder.DetectorFeederNumber = response.ByteToUshort(iFrom, out iFrom) - 63;
+                    detectorFeeder.DetectorFeederNumber = response.ByteToUshort(iFrom, out iFrom) - RecordNumberOffset;
 
                     ControllerPosition = (int)response.BytesToLong(iFrom, 3, out iFrom);
                     // The five bytes after the controller position are skipped without being
@@ -62,7 +62,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     // added once, when the next one begins or at the end of the loop.
                     DetectorFeedersList.Add(detectorFeeder);
                     detectorFeeder = new DetectorFeeders();
-                    detectorFeeder.DetectorFeederNumber = response.ByteToUshort(iFrom, out iFrom) - 63;
+                    detectorFeeder.DetectorFeederNumber = response.ByteToUshort(iFrom, out iFrom) - RecordNumberOffset;
                 }
                 else if (iFrom + 2 >= response.Length)
                 {
@@ -77,7 +77,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     while (iFrom + 2 < response.Length)
                     {
                         detectorPolyline.Points.Add((int)response.BytesToLong(iFrom, 3, out iFrom));
-                        if (response[iFrom] == 37)
+                        if (response[iFrom] == StringDelimiterChar)
                         {
                             detectorFeeder.Feeders.Add(detectorPolyline);
                             iFrom += 1;

@@ -16,9 +16,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             var iFrom = iRecordBody;
             // The three fields follow one after another, each ending at the byte 0x25, so their
             // order must match the wire layout.
-            SuburbName = response.BytesToStringWithCharEnding(iFrom, 0x25, out iFrom);
-            RtaDivision = response.BytesToStringWithCharEnding(iFrom, 0x25, out iFrom);
-            UbdMapReference = response.BytesToStringWithCharEnding(iFrom, 0x25, out iFrom);
+            SuburbName = response.BytesToStringWithCharEnding(iFrom, StringDelimiterChar, out iFrom);
+            RtaDivision = response.BytesToStringWithCharEnding(iFrom, StringDelimiterChar, out iFrom);
+            UbdMapReference = response.BytesToStringWithCharEnding(iFrom, StringDelimiterChar, out iFrom);
 
             iResToIncrement = iFrom;
         }

@@ -32,9 +32,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 onePhase.PhaseType = Enum.Parse<Phase>(phaseName.Substring(0, 1).ToUpper());
                 onePhase.PhaseProgressive = phaseName.Length > 1 ? int.Parse(phaseName.Substring(1, 1)) : 0;
                 string s = "";// DEBUG
-                while (response[i] != 37)
+                while (response[i] != StringDelimiterChar)
                 {
-                    int signal = ScatsUtils.ByteToUshort(response, i, out i) - 32 - 63;    // '<sp>'UshortToSixel     // DEBUG
+                    int signal = ScatsUtils.ByteToUshort(response, i, out i) - 32 - RecordNumberOffset;    // '<sp>'UshortToSixel     // DEBUG
                     s += signal.ToString() + ", ";
                     onePhase.SignalGroupsAccociated.Add(signal);
                 }

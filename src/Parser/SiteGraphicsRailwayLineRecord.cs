@@ -31,7 +31,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
                 if (response[i] == 64)                  // new railway line
                 {
-                    railwayLine.RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - 63;                       // railway line number
+                    railwayLine.RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - RecordNumberOffset;                       // railway line number
                     ControllerPosition = (int)ScatsUtils.BytesToLong(response, i, 3, out i);                   // position (metres) from controller
                     i += 5;                                                 // unknown - 5 bytes
                 }
@@ -40,7 +40,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     RailwayLineList.Add(railwayLine);
                     railwayLine = new RailwayLineRecord()
                     {
-                        RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - 63
+                        RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - RecordNumberOffset
                     };
 
                 }
@@ -54,7 +54,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     while (i + 2 < response.Length)
                     {
                         railwayLinePoints.Points.Add((int)ScatsUtils.BytesToLong(response, i, 3, out i));   // x or y three bytes
-                        if (response[i] == 37)              // end of polyline points with signal group index
+                        if (response[i] == StringDelimiterChar)              // end of polyline points with signal group index
                         {
                             railwayLine.RailwayLines.Add(railwayLinePoints);
                             i++;
