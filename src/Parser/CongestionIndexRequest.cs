@@ -12,7 +12,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         protected override byte[] GetMessageBody()
         {
             // Body is just the fixed code 2; there is nothing to validate.
-            return new byte[] { 2 };
+            return new byte[] { (byte)CongestionMessageType.CongestionIndex };
         }
 
         /// <inheritdoc/>

@@ -49,7 +49,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                 // Sub-type 2 tells this reply apart from the other congestion replies that share
                 // the same MessageType. Any exception, such as a short array, makes the message
                 // invalid instead of being thrown.
-                return ScatsUtils.IsValidMessage(response, MessageType) && response[3] == 2;
+                return ScatsUtils.IsValidMessage(response, MessageType) && (CongestionMessageType)response[3] == CongestionMessageType.CongestionIndex;
             }
             catch
             {

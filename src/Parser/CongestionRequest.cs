@@ -10,7 +10,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             // Sub-type 1 asks for the reply that CongestionResponse parses, where index 3 must be
             // 1.
-            return new byte[] { 0x01 };
+            return new byte[] { (byte)CongestionMessageType.Congestion };
         }
 
         protected override string ValidationError()

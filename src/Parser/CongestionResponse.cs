@@ -65,7 +65,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             try
             {                
-                return ScatsUtils.IsValidMessage(response, MessageType) && response[3] == 1;                
+                return ScatsUtils.IsValidMessage(response, MessageType) && (CongestionMessageType)response[3] == CongestionMessageType.Congestion;                
             }
             catch
             {

@@ -39,7 +39,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 // Every code of 144 or more is reported as status 144.
                 Status = pageOrStatus < 144 ? 
-                    (ControllerStatus)pageOrStatus : (ControllerStatus)144;
+                    (ControllerStatus)pageOrStatus : ControllerStatus.InvalidPageNumber;
                  
             }
 

@@ -13,7 +13,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         {
             // Sub-type 3 comes first, then each site id as two bytes. For example, three sites
             // give a 7-byte body.
-            var result = new List<byte> {3};
+            var result = new List<byte> {(byte)CongestionMessageType.DetectorCongestion};
             foreach (var siteId in SiteIds)
             {
                 result.AddRange(ScatsUtils.UshortToWordBytes(siteId));

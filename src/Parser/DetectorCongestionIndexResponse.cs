@@ -62,7 +62,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {                
                 // Sub-type 3 separates this reply from the other congestion replies. Any exception
                 // counts as invalid.
-                return ScatsUtils.IsValidMessage(response, MessageType) && response[3] == 3;
+                return ScatsUtils.IsValidMessage(response, MessageType) && (CongestionMessageType)response[3] == CongestionMessageType.DetectorCongestion;
             }
             catch
             {

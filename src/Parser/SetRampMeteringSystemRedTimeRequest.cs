@@ -16,7 +16,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         protected override byte[] GetMessageBody()
         {
             // The body starts with the constant 0x02 and then the sequence number cut to one byte.
-            var message = new List<byte> {0x02, (byte) SequenceNumber};
+            var message = new List<byte> {(byte)RampMeteringRequestType.SetRampMeteringSystemRedTimeRequest, (byte) SequenceNumber};
             foreach (var ramp in RampList)
             {
                 // The ramp number occupies bits 3 to 8 and the site id starts at bit 9. For

@@ -25,7 +25,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             SequenceNumber = ScatsUtils.ByteToUshort(response, cursor, out cursor);
             UserId = ScatsUtils.ByteToUshort(response, cursor, out cursor);
             var status = ScatsUtils.ByteToUshort(response, cursor, out cursor);
-            Status = status == 0xfe ? UserLogOnresponseStatus.PasswordError : UserLogOnresponseStatus.SuccessfulLogon;
+            Status = (UserLogOnresponseStatus)status == UserLogOnresponseStatus.PasswordError ? UserLogOnresponseStatus.PasswordError : UserLogOnresponseStatus.SuccessfulLogon;
             if (Status == UserLogOnresponseStatus.SuccessfulLogon)
             {
                 UserAccessLevel = status;
