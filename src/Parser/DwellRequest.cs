@@ -122,7 +122,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             // its exception.
             if (PermanentDwellDuration)
             {
-                DwellDuration = 0xFFFF;
+                DwellDuration = PermanentDwellDurationValue;
             }
 
             result.AddRange(ScatsUtils.UshortToWordBytes((ushort) DwellDuration));

@@ -42,7 +42,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             WorkstationId = response.ByteToUshort(iFrom, out iFrom);
             // Only the value 255 sets the broadcast flag; any other workstation id leaves it
             // false.
-            if (WorkstationId == 0xff)
+            if (WorkstationId == RoutePreEmptionRequest.BroadcastToAllWorkstationsCode)
             {
                 BroadcastToAllWorkstations = true;
             }
