@@ -29,7 +29,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             if (RequestType == ActionListRequestType.Region)
             {
-                body.AddRange(RegionName.StringToBytes(6));
+                body.AddRange(RegionName.StringToBytes(ScatsConstants.MaxRegionNameLength));
             }
             else if (RequestType == ActionListRequestType.Site)
             {

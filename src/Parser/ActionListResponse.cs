@@ -31,7 +31,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
 
             if (RequestType == ActionListRequestType.Region)
             {
-                RegionName = response.BytesToStringWithTrailingZero(startIndex, 6, out startIndex);
+                RegionName = response.BytesToStringWithTrailingZero(startIndex, ScatsConstants.MaxRegionNameLength, out startIndex);
             }
             else if (RequestType == ActionListRequestType.Site)
             {

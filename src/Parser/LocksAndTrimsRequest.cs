@@ -134,7 +134,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             if (!isRegionSiteId)
             {
                 // The region name always takes 6 bytes so the fields after it keep fixed offsets.
-                messageBodyList.AddRange(ScatsUtils.StringToBytes(RegionName, 6));
+                messageBodyList.AddRange(ScatsUtils.StringToBytes(RegionName, ScatsConstants.MaxRegionNameLength));
                 messageBodyList.Add((byte)SubsystemNumber);
             }
             else

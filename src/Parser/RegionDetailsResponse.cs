@@ -40,7 +40,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             ScatsVersion = ScatsUtils.WordBytesToVersionString(response, currPosition, out currPosition);
 
             // Region name has a fixed 6-byte field, zero padded.
-            RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, currPosition, 6, out currPosition);
+            RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, currPosition, ScatsConstants.MaxRegionNameLength, out currPosition);
 
             var regionFunctionsAndServices = ScatsUtils.WordBytesToUshort(response, currPosition, out currPosition);
             LicenceOptions = new Dictionary<LicenceOption, bool>();

@@ -22,7 +22,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             beginning |= (int) SendingDataMode; 
             retList.Add((byte)beginning);
 
-            retList.AddRange(ScatsUtils.StringToBytes(RegionName, 6));
+            retList.AddRange(ScatsUtils.StringToBytes(RegionName, ScatsConstants.MaxRegionNameLength));
             retList.AddRange(ScatsUtils.ListUshortToBytes(Subsystems));
 
             return retList.ToArray();

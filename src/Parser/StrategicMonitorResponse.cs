@@ -22,7 +22,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             Status = (StrategicMonitorresponseStatus)ScatsUtils.ByteToUshort(response, cursor, out cursor);
             if (Status == StrategicMonitorresponseStatus.StrategicMonitorData)
             {
-                RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, cursor, 6, out cursor);
+                RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, cursor, ScatsConstants.MaxRegionNameLength, out cursor);
 
                 var messageDataLength = ScatsUtils.GetMessageDataLength(response, 0) - cursor;
                 if (messageDataLength == 2)
