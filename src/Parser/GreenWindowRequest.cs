@@ -47,7 +47,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
             {
                 if ((site.StartTime > 3599) && (site.StartTime != 65535))
                 {
-                    return "StartTime \"" + site.StartTime + "\" for site \"" + site.SiteId + "\" not valid (0-" + (ushort)3599 + ")";
+                    return "StartTime \"" + site.StartTime + "\" for site \"" + site.SiteId + "\" not valid (0-" + 3599 + ")";
                 }
 
                 if (site.PhasesRequiringGreenWindow.Count == 0)
