@@ -29,7 +29,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
         public static MeasurementCollection ToMeasurement(String assetUid)
         {
             // create a measurement object and fill in the measurement specific information
-            var measurementCollection = new MeasurementCollection(new[]
+            return new MeasurementCollection(new[]
             {
                 new Measurement
                 {
@@ -40,7 +40,6 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Parser
                     Samples = new List<Sample>()
                 },
             });
-            return measurementCollection;
         }
 
         public static Boolean IsSiteStatusPhaseChange(Byte[] response)
